@@ -1,0 +1,65 @@
+namespace SELLEZO.Serial.Properties
+{
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal class Resources
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        private static global::System.Globalization.CultureInfo resourceCulture;
+
+        internal Resources()
+        {
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceMan == null)
+                {
+                    resourceMan = new global::System.Resources.ResourceManager("SELLEZO.Serial.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture
+        {
+            get
+            {
+                return resourceCulture;
+            }
+            set
+            {
+                resourceCulture = value;
+            }
+        }
+
+        internal static string CommunicationTypeIOL
+        {
+            get
+            {
+                return ResourceManager.GetString("CommunicationTypeIOL", resourceCulture);
+            }
+        }
+
+        internal static string CommunicationTypePIO
+        {
+            get
+            {
+                return ResourceManager.GetString("CommunicationTypePIO", resourceCulture);
+            }
+        }
+
+        internal static string ParallelIOVersionWithoutMainte
+        {
+            get
+            {
+                return ResourceManager.GetString("ParallelIOVersionWithoutMainte", resourceCulture);
+            }
+        }
+    }
+}
