@@ -160,7 +160,7 @@ namespace SELLEZO.Serial.Modbus
         public List<Frame> Query = new List<Frame>();
         public List<Frame> Response = new List<Frame>();
 
-        private FunctionCode _functionCode = FunctionCode.Undefined;
+        private FunctionCode _functionCode = FunctionCode.None;
         /// <summary>
         /// Setting this also updates every frame already in Query and Response, so the frames stay
         /// in step with the message.

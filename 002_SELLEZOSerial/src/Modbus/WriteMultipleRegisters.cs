@@ -53,7 +53,7 @@ namespace SELLEZO.Serial.Modbus
         public override ErrorCode UpdateData(int index)
         {
             var func = base.UpdateData(index);
-            if (func == ErrorCode.NoError)
+            if (func == ErrorCode.Success)
             {
                 Response[index].Data = Response[index].Information.GetRange(0, Response[index].Information.Count);
             }

@@ -167,7 +167,7 @@ namespace SELLEZO.Serial.Modbus.Rtu
 
             // Entries are only requested when the info reply arrived and was accepted by the alarm
             // list.
-            if ((func == ErrorCode.NoError) && (AlarmLogDataList.SetInfo(message1.Response[0].Message) == true))
+            if ((func == ErrorCode.Success) && (AlarmLogDataList.SetInfo(message1.Response[0].Message) == true))
             {
                 var message2 = new MessageFrame
                 {
@@ -179,7 +179,7 @@ namespace SELLEZO.Serial.Modbus.Rtu
                 message2.Response.First().MessageCapacity = 2050;
                 func = this.DeliverMessage(message2).Result;
                 argument.MessageList.Add(message2);
-                if(func == ErrorCode.NoError)
+                if(func == ErrorCode.Success)
                 {
                     AlarmLogDataList.SetData(message2.Response[0].Message);
                 }
