@@ -143,7 +143,6 @@ namespace ControllerSim
         [DllImport("libc", SetLastError = true)] static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
         [DllImport("libc", SetLastError = true)] static extern int poll(PollFd[] fds, uint count, int timeout);
         [DllImport("libc", SetLastError = true)] static extern int tcgetattr(int fd, byte[] termios);
-        [DllImport("libc", SetLastError = true)] static extern uint cfgetospeed(byte[] termios);
         [DllImport("libc", SetLastError = true)] static extern void cfmakeraw(byte[] termios);
         [DllImport("libc", SetLastError = true)] static extern int tcsetattr(int fd, int action, byte[] termios);
         [DllImport("libc", SetLastError = true)] static extern int symlink(string target, string link);
@@ -153,7 +152,7 @@ namespace ControllerSim
         struct PollFd { public int fd; public short events; public short revents; }
 
         const int O_RDWR = 2, O_NOCTTY = 0x100, POLLIN = 1;
-        const uint CSIZE = 0x30, CSTOPB = 0x40, PARENB = 0x100, PARODD = 0x200;
+        const uint CBAUD = 0x100F, CSIZE = 0x30, CSTOPB = 0x40, PARENB = 0x100, PARODD = 0x200;
         static readonly Dictionary<uint, int> Speeds = new Dictionary<uint, int>
         {
             { 9, 1200 }, { 11, 2400 }, { 12, 4800 }, { 13, 9600 }, { 14, 19200 }, { 15, 38400 },
@@ -193,6 +192,10 @@ namespace ControllerSim
             tcgetattr(slave, termios);
             cfmakeraw(termios);
             tcsetattr(slave, 0, termios);
+            // The serial-line shim leaves here the c_cflag the client asked for, as a pty keeps no parity or data bits.
+            string tmp = Environment.GetEnvironmentVariable("TMPDIR");
+            string lineFile = System.IO.Path.Combine(string.IsNullOrEmpty(tmp) ? "/tmp" : tmp, "ptyshim-line-" + slavePath.Substring(slavePath.LastIndexOf('/') + 1));
+            System.IO.File.Delete(lineFile);
             string link = "COM" + options["port"];
             unlink(link);
             if (symlink(slavePath, link) != 0) return Fail("symlink " + link);
@@ -223,7 +226,8 @@ namespace ControllerSim
                 if (received.Length < 4 || !controllers.TryGetValue(received[0], out controller)) continue;
                 if (!Crc(received.Take(received.Length - 2)).SequenceEqual(received.Skip(received.Length - 2))) continue;
                 tcgetattr(master, termios);
-                if (!LineMatches(termios, baud, parity, dataBits, stopBits)) continue;
+                uint cflag = System.IO.File.Exists(lineFile) ? uint.Parse(System.IO.File.ReadAllText(lineFile).Trim()) : BitConverter.ToUInt32(termios, 8);
+                if (!LineMatches(cflag, baud, parity, dataBits, stopBits)) continue;
                 var reply = controller.Answer(received.Take(received.Length - 2).ToArray());
                 reply.AddRange(Crc(reply));
                 var bytes = reply.ToArray();
@@ -236,11 +240,10 @@ namespace ControllerSim
             }
         }
 
-        static bool LineMatches(byte[] termios, int baud, Parity parity, int dataBits, StopBits stopBits)
+        static bool LineMatches(uint cflag, int baud, Parity parity, int dataBits, StopBits stopBits)
         {
-            uint cflag = BitConverter.ToUInt32(termios, 8);
             int speed;
-            Speeds.TryGetValue(cfgetospeed(termios), out speed);
+            Speeds.TryGetValue(cflag & CBAUD, out speed);
             var lineParity = (cflag & PARENB) == 0 ? Parity.None : (cflag & PARODD) != 0 ? Parity.Odd : Parity.Even;
             int lineBits = 5 + (int)((cflag & CSIZE) >> 4);
             var lineStop = (cflag & CSTOPB) != 0 ? StopBits.Two : StopBits.One;

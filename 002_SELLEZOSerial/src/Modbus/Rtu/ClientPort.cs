@@ -653,7 +653,7 @@ namespace SELLEZO.Serial.Modbus.Rtu
 
                             if (client == null)
                             {
-                                client = new EacClient(this) { StationAddress = id };
+                                client = new EacClient(this) { StationAddress = id, BaudRate = this.BaudRate };
                                 client.GetCyclicLog += OnGetCyclicLog;
                                 client.GetLog += OnGetLog;
 

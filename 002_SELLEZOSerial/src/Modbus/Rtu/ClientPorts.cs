@@ -257,13 +257,20 @@ namespace SELLEZO.Serial.Modbus.Rtu
                 completedCount = 0;
                 this.getAvailableArgs = new ReceiveEventArgs(ErrorCode.ReplyTimeoutError, 1, 1);
 
-                // Ports from an earlier search are disposed before the new ones start.
-                ClosePorts(this.SerialPorts);
+                // Ports from an earlier search are disposed before the new ones start, except a
+                // port that is searched again.
+                ClosePorts(this.SerialPorts.Except(ports).ToList());
+                this.SerialPorts.Clear();
                 this.ClientCount = 0;
                 // Each port searches on its own worker, so the ports run in parallel and finish in
                 // any order.
                 foreach (var port in ports)
                 {
+                    // A port that left search mode after an earlier search reports to it again.
+                    port.ReceiveCompleted -= ClientPort_ReceiveCompleted;
+                    port.ReceiveProgress -= ClientPort_ReceiveProgress;
+                    port.ReceiveCompleted -= ReceiveCompletedGetAvailableClients;
+                    port.ReceiveCompleted += ReceiveCompletedGetAvailableClients;
                     port.FindClient(new FindClientParameter(addressList, baudrateList));
                 }
             }
@@ -439,7 +446,7 @@ namespace SELLEZO.Serial.Modbus.Rtu
 
                 // A name that doesn't end in "(COM1)"…"(COM999)" gives port 0.
                 uint portNo = GetPortNoFromDeviceName(Name);
-                var client = new ClientPort(this) { PortNo = portNo, DeviceName = Name };
+                var client = new ClientPort(this) { PortNo = portNo, DeviceName = Name, Parity = Prity, DataBits = DataBits, StopBits = StopBits };
                 client.ReceiveCompleted += ReceiveCompletedGetAvailableClients;
                 client.ReceiveProgress += ReceiveProgressGetAvailableClients;
                 client.GetLog += ReceiveLogData;
