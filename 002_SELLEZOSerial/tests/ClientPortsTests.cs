@@ -14,12 +14,13 @@ namespace SELLEZO.Serial.Tests
         {
             public readonly List<ReceiveEventArgs> Logs = new List<ReceiveEventArgs>();
             public readonly List<Client> Clients = new List<Client>();
+            public readonly List<ReceiveEventArgs> CyclicLogs = new List<ReceiveEventArgs>();
             public int Shown;
             public Client Client { get; set; }
             public bool Visible { get; set; }
             public void ShowWindow() => Shown++;
             public void SetLogDatas(ReceiveEventArgs e) { lock (Logs) { Logs.Add(e); Clients.Add(Client); } }
-            public void SetCyclicDatas(ReceiveEventArgs e) { }
+            public void SetCyclicDatas(ReceiveEventArgs e) { lock (CyclicLogs) CyclicLogs.Add(e); }
             public void Show() => Visible = true;
             public void Hide() => Visible = false;
         }

@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using SELLEZO.Serial.Modbus;
+using SELLEZO.Serial.Modbus.Rtu;
 using Xunit;
 
 // Tests that open the COM links in the working directory must not run at the same time.
@@ -40,6 +44,32 @@ namespace SELLEZO.Serial.Tests
                 process.WaitForExit();
             }
             File.Delete(Link);
+        }
+
+        /// <summary>Searches the ports' addresses and rates and returns the one port found.</summary>
+        public static ClientPort Find(ClientPorts ports)
+        {
+            using (var done = new ManualResetEvent(false))
+            {
+                ReceiveHandler completed = (s, e) => done.Set();
+                ports.GetAvailableReceiveCompleted += completed;
+                ports.GetAvailableClients();
+                Wait(done);
+                ports.GetAvailableReceiveCompleted -= completed;
+                return Assert.Single(ports.SerialPorts);
+            }
+        }
+
+        /// <summary>The Modbus RTU CRC-16 (start 0xFFFF, polynomial 0xA001), low byte first, appended to the bytes.</summary>
+        public static List<byte> WithCrc(params byte[] bytes)
+        {
+            ushort crc = 0xFFFF;
+            foreach (var b in bytes)
+            {
+                crc ^= b;
+                for (int i = 0; i < 8; i++) crc = (ushort)((crc & 1) != 0 ? crc >> 1 ^ 0xA001 : crc >> 1);
+            }
+            return bytes.Concat(new[] { (byte)crc, (byte)(crc >> 8) }).ToList();
         }
 
         /// <summary>Waits until the handle is set, failing the test after the bound.</summary>

@@ -86,7 +86,7 @@ namespace ControllerSim
                     for (int i = 0; i < count; i++) if (bits[start + i]) packed[i / 8] |= (byte)(1 << (i % 8));
                     return Reply(function, new[] { (byte)packed.Length }.Concat(packed));
                 case 0x03:
-                    if (count < 1 || count > 125 || start + count > RegisterCount) return Exception(function, 2);
+                    if (count < 1 || start + count > RegisterCount) return Exception(function, 2);
                     var words = Registers.Skip(start).Take(count).SelectMany(w => BigEndian(w, 2));
                     return Reply(function, new[] { (byte)(count * 2) }.Concat(words));
                 case 0x05:
@@ -101,7 +101,7 @@ namespace ControllerSim
                     for (int i = 0; i < count; i++) Coils[start + i] = (frame[7 + i / 8] >> (i % 8) & 1) != 0;
                     return frame.Take(6).ToList();
                 case 0x10:
-                    if (count < 1 || count > 123 || start + count > RegisterCount || frame.Length < 7 + 2 * count) return Exception(function, 2);
+                    if (count < 1 || start + count > RegisterCount || frame.Length < 7 + 2 * count) return Exception(function, 2);
                     for (int i = 0; i < count; i++) Registers[start + i] = (ushort)(frame[7 + 2 * i] << 8 | frame[8 + 2 * i]);
                     return frame.Take(6).ToList();
             }

@@ -380,7 +380,10 @@ namespace SELLEZO.Serial.Data
         /// </summary>
         public string FormattedPosition
         {
-            get;
+            get
+            {
+                return Position.ToString().PadLeft(sortWithStringWidth, '#');
+            }
         }
 
         /// <summary>
@@ -388,7 +391,10 @@ namespace SELLEZO.Serial.Data
         /// </summary>
         public string FormattedSpeed
         {
-            get;
+            get
+            {
+                return Speed.ToString().PadLeft(sortWithStringWidth, '#');
+            }
         }
 
         /// <summary>

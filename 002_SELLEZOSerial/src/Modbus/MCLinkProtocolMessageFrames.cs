@@ -547,7 +547,8 @@ namespace SELLEZO.Serial.Modbus
                 // Message is built as station, function, Information, CRC, so the start address
                 // sits at index 2–3 and the low quantity byte at index 5, as StoreResponse
                 // expects.
-                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).Concat(f.ErrorCheck).ToList();
+                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).ToList();
+                f.Message.AddRange(f.GetCrc16(f.Message));
             }
         }
 
@@ -628,7 +629,8 @@ namespace SELLEZO.Serial.Modbus
             StationAddress = id;
             foreach (Frame f in this.Query)
             {
-                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).Concat(f.ErrorCheck).ToList();
+                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).ToList();
+                f.Message.AddRange(f.GetCrc16(f.Message));
             }
         }
 
@@ -679,7 +681,8 @@ namespace SELLEZO.Serial.Modbus
             StationAddress = id;
             foreach (Frame f in this.Query)
             {
-                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).Concat(f.ErrorCheck).ToList();
+                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).ToList();
+                f.Message.AddRange(f.GetCrc16(f.Message));
             }
         }
         public override ErrorCode UpdateData(int index)
@@ -756,7 +759,8 @@ namespace SELLEZO.Serial.Modbus
             StationAddress = id;
             foreach (Frame f in this.Query)
             {
-                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).Concat(f.ErrorCheck).ToList();
+                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).ToList();
+                f.Message.AddRange(f.GetCrc16(f.Message));
             }
         }
         public override ErrorCode UpdateData(int index)
@@ -782,7 +786,9 @@ namespace SELLEZO.Serial.Modbus
             {
                 startAddress.Reverse();
             }
-            coils.WriteOutDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[5], this.Response[index].Data);
+            // The reply only echoes start address and quantity, so the states are the ones the
+            // query sent.
+            coils.WriteOutDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[5], this.Query[index].Data);
         }
     }
 
@@ -812,7 +818,8 @@ namespace SELLEZO.Serial.Modbus
             StationAddress = id;
             foreach (Frame f in this.Query)
             {
-                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).Concat(f.ErrorCheck).ToList();
+                f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).ToList();
+                f.Message.AddRange(f.GetCrc16(f.Message));
             }
         }
 

@@ -46,7 +46,8 @@ namespace SELLEZO.Serial.Modbus
             StationAddress = id;
             foreach (var frame in Query)
             {
-                frame.Message = new List<byte> { (byte)StationAddress, (byte)FunctionCode }.Concat(frame.Information.Concat(frame.ErrorCheck)).ToList();
+                frame.Message = new List<byte> { (byte)StationAddress, (byte)FunctionCode }.Concat(frame.Information).ToList();
+                frame.Message.AddRange(frame.GetCrc16(frame.Message));
             }
         }
 

@@ -344,6 +344,22 @@ namespace SELLEZO.Serial.Modbus.Rtu
         }
 
         /// <summary>
+        /// アクティブなクライアント全てにメッセージを送信します。
+        /// </summary>
+        /// <param name="messages">送信メッセージ フレーム</param>
+        /// <returns>成功:true 失敗:false</returns>
+        public bool SendMessages(MessageFrames messages)
+        {
+            // Only one background send runs at a time; a call made while busy returns false.
+            if (!this.SendMessagesWorker.IsBusy)
+            {
+                this.SendMessagesWorker.RunWorkerAsync(messages);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// クライアントをアクティブ化するか指定します。
         /// </summary>
         /// <param name="activate">活性化するならtrue</param>
