@@ -138,7 +138,7 @@ namespace SELLEZO.Forms.Tests
         /// </summary>
         class PasteBox : PTextBox
         {
-            public void Paste(string text)
+            public void SendPaste(string text)
             {
                 Clipboard.SetText(text);
                 var message = Message.Create(Handle, 0x0302, IntPtr.Zero, IntPtr.Zero);
@@ -173,9 +173,9 @@ namespace SELLEZO.Forms.Tests
 
                 var paste = new PasteBox { ImeMode = ImeMode.Disable };
                 form.Controls.Add(paste);
-                paste.Paste("AB 12");
+                paste.SendPaste("AB 12");
                 Assert.Equal("", paste.Text);
-                paste.Paste("AB12");
+                paste.SendPaste("AB12");
                 Assert.Equal("AB12", paste.Text);
             }
         }
