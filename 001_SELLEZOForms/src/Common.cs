@@ -99,7 +99,7 @@ namespace SELLEZO.Forms
 
         private static bool IsShared(Type type)
         {
-            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+            return type.IsPrimitive || type.IsEnum || type == typeof(string)
                 || typeof(MarshalByRefObject).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type)
                 || typeof(MemberInfo).IsAssignableFrom(type) || typeof(MemberDescriptor).IsAssignableFrom(type);
         }

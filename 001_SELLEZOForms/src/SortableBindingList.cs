@@ -30,13 +30,6 @@ namespace SELLEZO.Forms
             OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
-        protected override void RemoveSortCore()
-        {
-            isSorted = false;
-            sortProperty = null;
-            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
-        }
-
         private static int Compare(object x, object y)
         {
             if (x == null || y == null)
