@@ -149,7 +149,7 @@ namespace SELLEZO.Serial.Tests
         {
             using (new SimulatedController(4, "--baud 38400 --address 1,2"))
             {
-                var ports = NewPorts(new List<uint> { 1, 2, 3 }, new List<int> { 38400 });
+                var ports = NewPorts(new List<uint> { 1, 2, 3 }, new List<int> { 9600, 38400 });
                 var log = new LogForm();
                 ports.LogForm = log;
                 Search(ports, new List<int>());

@@ -241,6 +241,9 @@ namespace SELLEZO.Serial.Modbus.Rtu
                 try
                 {
                     this.Open();
+                    // Close runs Dispose(true), which marks the port disposed; a reopened port is
+                    // live again, so its next Close must reach base.Dispose.
+                    this._disposed = false;
                 }
                 catch
                 {
