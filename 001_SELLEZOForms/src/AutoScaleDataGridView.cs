@@ -71,7 +71,11 @@ namespace SELLEZO.Forms
         {
             get
             {
-                return new System.Windows.Forms.Form().CreateGraphics().DpiX;
+                using (var form = new System.Windows.Forms.Form())
+                using (var g = form.CreateGraphics())
+                {
+                    return g.DpiX;
+                }
             }
         }
 
@@ -82,7 +86,11 @@ namespace SELLEZO.Forms
         {
             get
             {
-                return new System.Windows.Forms.Form().CreateGraphics().DpiY;
+                using (var form = new System.Windows.Forms.Form())
+                using (var g = form.CreateGraphics())
+                {
+                    return g.DpiY;
+                }
             }
         }
 
@@ -173,16 +181,21 @@ namespace SELLEZO.Forms
                     height + SystemInformation.ToolWindowCaptionHeight + SystemInformation.FrameBorderSize.Height * 2 + SystemInformation.HorizontalScrollBarHeight);
                 SetWindowBounds(tempForm, rect);
                 tempForm.Controls.Add(this);
-                using (var bitmap = CaptureWindow(width, height))
+                try
                 {
-                    if (bitmap != null)
+                    using (var bitmap = CaptureWindow(width, height))
                     {
-                        Clipboard.SetImage(bitmap);
+                        if (bitmap != null)
+                        {
+                            Clipboard.SetImage(bitmap);
+                        }
                     }
                 }
-                if (parent == null)
-                    return;
-                parent.Controls.Add(this);
+                finally
+                {
+                    if (parent != null)
+                        parent.Controls.Add(this);
+                }
             }
         }
 

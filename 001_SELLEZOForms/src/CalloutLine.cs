@@ -20,7 +20,7 @@ namespace SELLEZO.Forms
 		/// <summary>
 		/// 引き出し線の左右方向です
 		/// </summary>
-		[Description("引き出し線の左右方向です")][DefaultValue(typeof(Orientation), "HorizontalAlignment.Center")][Category("表示")]
+		[Description("引き出し線の左右方向です")][DefaultValue(typeof(HorizontalAlignment), "Center")][Category("表示")]
 		public HorizontalAlignment HorizontalAlignment
 		{
 			get { return _horizontalAlignment; }
@@ -30,7 +30,7 @@ namespace SELLEZO.Forms
 		/// <summary>
 		/// 引き出し線の上下方向です。Near=上, Far=下
 		/// </summary>
-		[Description("引き出し線の上下方向です。Near=上, Far=下")][DefaultValue(typeof(StringAlignment), "StringAlignment.Near")][Category("表示")]
+		[Description("引き出し線の上下方向です。Near=上, Far=下")][DefaultValue(typeof(StringAlignment), "Near")][Category("表示")]
 		public StringAlignment Alignment
 		{
 			get { return _alignment; }
@@ -40,7 +40,7 @@ namespace SELLEZO.Forms
 		/// <summary>
 		/// 引き出し線の太さです
 		/// </summary>
-		[Description("引き出し線の太さです")][DefaultValue("1")][Category("表示")]
+		[Description("引き出し線の太さです")][DefaultValue(1)][Category("表示")]
 		public int BorderWidth
 		{
 			get { return _borderWidth; }
@@ -60,7 +60,7 @@ namespace SELLEZO.Forms
 		/// <summary>
 		/// 引き出し線の先端のサイズです
 		/// </summary>
-		[Description("引き出し線の先端のサイズです")][DefaultValue(typeof(Size), "5, 5")][Category("表示")]
+		[Description("引き出し線の先端のサイズです")][DefaultValue(typeof(SizeF), "5, 5")][Category("表示")]
 		public SizeF PointSize
 		{
 			get { return _pointSize; }
@@ -119,7 +119,7 @@ namespace SELLEZO.Forms
 			// it is above. For example, Y = 40 with a 5-pixel tip gives 42.5, truncated to 42.
 			this.Size = new Size((int)x, (int)((Math.Abs(point.Y) + (Alignment == StringAlignment.Far ? this.PointSize.Height : -this.PointSize.Height) / 2.0F) * Common.DpiScaleY));
 			// Centres the control horizontally on the anchor and offsets it vertically by y.
-			this.Location = new Point((int)((anchor.X - (this.Size.Width / 2.0F)) * Common.DpiScaleX), (int)((anchor.Y + y) * Common.DpiScaleY));
+			this.Location = new Point((int)(anchor.X - (this.Size.Width / 2.0F)), (int)(anchor.Y + y));
 		}
 
 		/// <summary>
@@ -136,6 +136,8 @@ namespace SELLEZO.Forms
 				var origMatrix = g.Transform;
 				//Transformを元に戻しておく
 				g.ScaleTransform(Common.DpiScaleX, Common.DpiScaleY);
+				// The client area in pixels, brought back to the units that the transform scales.
+				var clientRectangle = new Rectangle(0, 0, (int)(ClientRectangle.Width / Common.DpiScaleX), (int)(ClientRectangle.Height / Common.DpiScaleY));
 				using (var sb = new SolidBrush(this.BorderColor))
 				using (var pen = new Pen(sb, this.BorderWidth)
 				{
@@ -145,29 +147,29 @@ namespace SELLEZO.Forms
 				{
 					// The line always starts at the horizontal centre. Only the tip end moves with
 					// HorizontalAlignment and Alignment.
-					var pointLocationPoint = new Point(ClientRectangle.Width >> 1, ClientRectangle.Top);
-					var pointEndPoint = new Point(ClientRectangle.Width >> 1, ClientRectangle.Bottom);
+					var pointLocationPoint = new Point(clientRectangle.Width >> 1, clientRectangle.Top);
+					var pointEndPoint = new Point(clientRectangle.Width >> 1, clientRectangle.Bottom);
 					switch (HorizontalAlignment)
 					{
 						case HorizontalAlignment.Center:
-							pointLocationPoint.X = ClientRectangle.Width >> 1;
+							pointLocationPoint.X = clientRectangle.Width >> 1;
 							break;
 						case HorizontalAlignment.Left:
-							pointLocationPoint.X = (int)(ClientRectangle.Left + (PointSize.Width / 2.0F));
+							pointLocationPoint.X = (int)(clientRectangle.Left + (PointSize.Width / 2.0F));
 							break;
 						case HorizontalAlignment.Right:
-							pointLocationPoint.X = (int)(ClientRectangle.Right - (PointSize.Width / 2.0F));
+							pointLocationPoint.X = (int)(clientRectangle.Right - (PointSize.Width / 2.0F));
 							break;
 					}
 					switch (Alignment)
 					{
 						case StringAlignment.Near:
-							pointLocationPoint.Y = (int)(ClientRectangle.Top + (PointSize.Height / 2.0F));
-							pointEndPoint.Y = ClientRectangle.Bottom;
+							pointLocationPoint.Y = (int)(clientRectangle.Top + (PointSize.Height / 2.0F));
+							pointEndPoint.Y = clientRectangle.Bottom;
 							break;
 						case StringAlignment.Far:
-							pointLocationPoint.Y = (int)(ClientRectangle.Bottom - (PointSize.Height / 2.0F));
-							pointEndPoint.Y = ClientRectangle.Top;
+							pointLocationPoint.Y = (int)(clientRectangle.Bottom - (PointSize.Height / 2.0F));
+							pointEndPoint.Y = clientRectangle.Top;
 							break;
 					}
 					// The line runs from the edge opposite the tip to the tip. The filled ellipse
@@ -176,6 +178,7 @@ namespace SELLEZO.Forms
 					g.FillEllipse(sb, pointLocationPoint.X - (PointSize.Width / 2.0F), pointLocationPoint.Y - (PointSize.Height / 2.0F), PointSize.Width, PointSize.Height);
 				}
 				g.Transform = origMatrix;
+				origMatrix.Dispose();
 			}
 		}
 	}

@@ -125,7 +125,10 @@ namespace SELLEZO.Forms
 			var location = new Point(0, (this.Height - size.Height) / 2);
 			var rect = new Rectangle(location, size);
 			var gp = GetRoundRect(rect, CornerSize);
-			pevent.Graphics.FillPath(new SolidBrush(_currentBoxBackColor), gp);
+			using (var brush = new SolidBrush(_currentBoxBackColor))
+			{
+				pevent.Graphics.FillPath(brush, gp);
+			}
 			// The glyph's background equals the box colour, so only the check mark stands out.
 			if (this.Checked == true)
 			{
@@ -143,6 +146,7 @@ namespace SELLEZO.Forms
 				// The text is drawn manually because OnPaint does not call base.OnPaint.
 				pevent.Graphics.DrawString(this.Text, this.Font, sb, size.Width + 5, (this.Height - this.FontHeight) / 2);
 			}
+			gp.Dispose();
 		}
 
 		/// <summary>

@@ -172,7 +172,7 @@ namespace SELLEZO.Forms
         protected override void OnKeyDown(KeyEventArgs e, int rowIndex)
         {
             base.OnKeyDown(e, rowIndex);
-            if (e.KeyCode == Keys.Space)
+            if (e.KeyCode == Keys.Space && !ReadOnly)
             {
                 // Space selects using the current cell's column with the row passed in.
                 UpdateValues(this.DataGridView.CurrentCell.ColumnIndex, rowIndex);
@@ -210,7 +210,7 @@ namespace SELLEZO.Forms
                     {
                         continue;
                     }
-                    bool value = (row.Index == rowIndex);
+                    bool value = (rcell == cell);
                     if (Checked(rcell.Value) == value)
                     {
                         continue;

@@ -65,7 +65,14 @@ namespace SELLEZO.Forms
 
         public override object Clone()
         {
-            return base.Clone() as DataGridViewRadioButtonColumn;
+            var column = base.Clone() as DataGridViewRadioButtonColumn;
+            column.Diameter = this.Diameter;
+            column.InnerDiameter = this.InnerDiameter;
+            column.CheckColor = this.CheckColor;
+            column.DiameterBorderColor = this.DiameterBorderColor;
+            column.DiameterBorderWeight = this.DiameterBorderWeight;
+            column.DiameterBackColor = this.DiameterBackColor;
+            return column;
         }
 
         public override DataGridViewCell CellTemplate

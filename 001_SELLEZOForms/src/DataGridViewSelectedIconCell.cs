@@ -51,6 +51,14 @@ namespace SELLEZO.Forms
         {
         }
 
+        public override object Clone()
+        {
+            var cell = base.Clone() as DataGridViewSelectedIconCell;
+            cell.Image = this.Image;
+            cell.SelectedImage = this.SelectedImage;
+            return cell;
+        }
+
         /// <summary>
         /// 書式化した値を取得します。
         /// </summary>

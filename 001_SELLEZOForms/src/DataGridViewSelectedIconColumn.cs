@@ -24,5 +24,12 @@ namespace SELLEZO.Forms
             // The template gives each new cell the selection-dependent image.
             this.CellTemplate = new DataGridViewSelectedIconCell();
         }
+
+        public override object Clone()
+        {
+            var column = base.Clone() as DataGridViewSelectedIconColumn;
+            column.SelectedImage = this.SelectedImage;
+            return column;
+        }
     }
 }

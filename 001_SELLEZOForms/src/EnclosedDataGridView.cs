@@ -61,12 +61,14 @@ namespace SELLEZO.Forms
             foreach (var item in this.Columns)
             {
                 (item as DataGridViewColumn).DividerWidth = 0;
+                var style = (item as DataGridViewColumn).HeaderCell.Style;
+                style.BackColor = style.SelectionBackColor = style.ForeColor = style.SelectionForeColor = Color.Empty;
             }
             // Sorts the stored list in place, so the first and last entries mark the outer edges
             // of the highlighted block.
             HighlightColumnIndexes.Sort();
             // Nothing is styled when the list is empty or its largest index is not below
-            // Columns.Count, though the dividers are still reset to 0.
+            // Columns.Count, though the dividers and header colours are still reset.
             if (0 < HighlightColumnIndexes.Count
                 && HighlightColumnIndexes[HighlightColumnIndexes.Count - 1] < Columns.Count)
             {

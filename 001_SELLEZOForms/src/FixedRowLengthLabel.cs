@@ -39,7 +39,7 @@ namespace SELLEZO.Forms
                 this.AutoSize = false;
                 var sb = string.Empty;
                 var newLineCount = 0;
-                for (var i = 0; i < value.Length; i++)
+                for (var i = 0; i < value?.Length; i++)
                 {
                     sb += value[i].ToString();
                     // The position within the current row. With RowLength 16, breaks follow the

@@ -56,7 +56,7 @@ namespace SELLEZO.Forms
 				var sb = string.Empty;
 				var startLength = 0;
 				var newLineCount = 0;
-				for (var i = 0; i < value.Length; i++)
+				for (var i = 0; i < value?.Length; i++)
 				{
 					// Measures the text since the last break, excluding the current character.
 					// Once it exceeds MaxRowWidth, a line break is inserted before the current

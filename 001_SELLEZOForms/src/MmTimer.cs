@@ -58,7 +58,8 @@ namespace SELLEZO.Forms
         #endregion
 
         /// <summary>
-        /// Used only in TimerProc, around the Tick invocation.
+        /// Initialized once with the timer and deleted at Dispose; used in TimerProc, around the
+        /// Tick invocation.
         /// </summary>
         private CRITICAL_SECTION criticalSection;
         #region フィールド
@@ -141,6 +142,9 @@ namespace SELLEZO.Forms
             if (disposing && !desposed)
             {
                 desposed = true;
+                // Stops the native timer and ends its resolution period before the callback goes.
+                Enabled = false;
+                MmTimer.UnsafeNativeMethods.DeleteCriticalSection(ref criticalSection);
                 //タイマーイベントと関連づけをはずす
                 teHandler -= new TimerEventHandler(TimerProc);
                 Tick = null;
@@ -166,6 +170,8 @@ namespace SELLEZO.Forms
             Enabled = false;
             //テイマーイベント生成
             teHandler += TimerProc;
+            // オブジェクト初期化
+            MmTimer.UnsafeNativeMethods.InitializeCriticalSection(out criticalSection);
         }
 
         /// <summary>
@@ -199,6 +205,7 @@ namespace SELLEZO.Forms
                         // the timer started.
                         UnsafeNativeMethods.timeKillEvent(timerID);
                         UnsafeNativeMethods.timeEndPeriod(Resolution);
+                        timerID = 0;
                     }
                 }
             }
@@ -225,8 +232,6 @@ namespace SELLEZO.Forms
                 //待ち時間が満了しました
                 IsExpired = true;
 
-                // オブジェクト初期化 
-                MmTimer.UnsafeNativeMethods.InitializeCriticalSection(out criticalSection);
                 //処理が終わるまで別の処理が実行されないようにする
                 MmTimer.UnsafeNativeMethods.EnterCriticalSection(ref criticalSection);
                 // The finally block leaves the section even when a Tick handler throws.
@@ -312,6 +317,12 @@ namespace SELLEZO.Forms
             //*****************************************
             [DllImport ( "kernel32.dll" )]
             internal static extern void LeaveCriticalSection(ref CRITICAL_SECTION lpCriticalSection);
+
+            //*****************************************
+            //クリティカルセクション オブジェクトの資源を解放する
+            //*****************************************
+            [DllImport ( "kernel32.dll" )]
+            internal static extern void DeleteCriticalSection(ref CRITICAL_SECTION lpCriticalSection);
             #endregion
         }
 
@@ -341,10 +352,20 @@ namespace SELLEZO.Forms
                 // resolution period. Even a periodic timer therefore stops after its first expiry.
                 // Example: SetExpireMs(500) sets IsExpired about 500 ms later, then the timer
                 // stops.
-                Tick += () => { Enabled = false; };
+                Tick -= Expire;
+                Tick += Expire;
             }
 
             return ret;
+        }
+
+        /// <summary>
+        /// SetExpireMs の満了時に一回だけタイマを停止する
+        /// </summary>
+        private void Expire()
+        {
+            Tick -= Expire;
+            Enabled = false;
         }
     }
 }

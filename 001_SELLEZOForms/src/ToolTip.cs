@@ -43,7 +43,7 @@ namespace SELLEZO.Forms
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing == false)
+            if (disposing)
             {
                 this.ToolTipTitleList = null;
 

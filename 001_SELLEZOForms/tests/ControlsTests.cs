@@ -73,6 +73,8 @@ namespace SELLEZO.Forms.Tests
             label.Text = "abcdefgh";
             Assert.Equal("abcd\r\nefgh\r\n", label.Text);
             Assert.Equal(3, label.RowCount);
+            label.Text = null;
+            Assert.Equal(1, label.RowCount);
         }
 
         [Fact]
@@ -90,6 +92,8 @@ namespace SELLEZO.Forms.Tests
             label.MaxRowWidth = 1000;
             Assert.Equal(text, label.Text);
             Assert.Equal(1, label.RowCount);
+            label.Text = null;
+            Assert.Equal("", label.Text);
         }
 
         [Fact]

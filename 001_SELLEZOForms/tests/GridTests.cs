@@ -134,6 +134,7 @@ namespace SELLEZO.Forms.Tests
                 grid.HighlightColumnIndexes = new List<int> { 3, 4 };
                 Assert.All(grid.Columns.Cast<DataGridViewColumn>(), c => Assert.Equal(0, c.DividerWidth));
                 Assert.Equal(Color.Empty, grid.Columns[3].HeaderCell.Style.BackColor);
+                Assert.Equal(Color.Empty, grid.Columns[1].HeaderCell.Style.BackColor);
             }
         }
 
@@ -162,10 +163,19 @@ namespace SELLEZO.Forms.Tests
                 grid.Rows[2].Cells[0].ReadOnly = true;
                 grid.ClickCell(0, 2);
                 Assert.Equal(false, grid.Rows[2].Cells[0].Value);
+                grid.CurrentCell = grid.Rows[2].Cells[0];
+                typeof(DataGridViewCell).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(grid.Rows[2].Cells[0], new object[] { new KeyEventArgs(Keys.Space), 2 });
+                Assert.Equal(false, grid.Rows[2].Cells[0].Value);
 
                 var bitmap = Paint(grid);
                 Assert.True(Near(bitmap.GetPixel(Center(grid.GetCellDisplayRectangle(0, 0, false)).X, Center(grid.GetCellDisplayRectangle(0, 0, false)).Y), Color.Red));
                 Assert.False(Near(bitmap.GetPixel(Center(grid.GetCellDisplayRectangle(0, 1, false)).X, Center(grid.GetCellDisplayRectangle(0, 1, false)).Y), Color.Red));
+
+                // Two columns of one group: the clicked cell alone is checked.
+                foreach (DataGridViewRow row in grid.Rows) ((DataGridViewRadioButtonCell)row.Cells[1]).GroupName = "Group0";
+                grid.ClickCell(1, 1);
+                Assert.Equal(new object[] { false, false, false, true, false, false }, grid.Rows.Cast<DataGridViewRow>().SelectMany(r => new[] { r.Cells[0].Value, r.Cells[1].Value }));
             }
         }
 

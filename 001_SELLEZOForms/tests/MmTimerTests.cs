@@ -24,6 +24,15 @@ namespace SELLEZO.Forms.Tests
                 Assert.False(timer.IsExpired);
                 Assert.True(WaitFor(() => timer.IsExpired));
                 Assert.InRange(watch.ElapsedMilliseconds, 90, 2000);
+
+                // The expiry stops only the run it was set for: a periodic run afterwards goes on.
+                timer.SetExpireMs(10);
+                Assert.True(WaitFor(() => timer.IsExpired));
+                int ticks = 0;
+                timer.Tick += () => Interlocked.Increment(ref ticks);
+                timer.TimePeriodic = 1;
+                timer.Enabled = true;
+                Assert.True(WaitFor(() => ticks >= 3));
             }
         }
 
@@ -52,6 +61,10 @@ namespace SELLEZO.Forms.Tests
                 int stopped = ticks;
                 Thread.Sleep(100);
                 Assert.Equal(stopped, ticks);
+
+                timer.Enabled = true;
+                timer.Dispose();
+                Assert.False(timer.Enabled);
             }
         }
     }

@@ -24,3 +24,8 @@ void LeaveCriticalSection(void *critical_section)
     (void)critical_section;
     pthread_mutex_unlock(&section);
 }
+
+void DeleteCriticalSection(void *critical_section)
+{
+    (void)critical_section;
+}
