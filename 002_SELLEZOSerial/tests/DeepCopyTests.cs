@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SELLEZO.Serial.Data;
+using SELLEZO.Serial.Modbus;
 using SELLEZO.Serial.Modbus.Rtu;
 using Xunit;
 
@@ -17,6 +18,24 @@ namespace SELLEZO.Serial.Tests
             copy.Write(10, 1, new List<byte> { 0xAB, 0xCD });
             Assert.Equal(0x1234, register.ReadWord(10));
             Assert.Equal(unchecked((short)0xABCD), copy.ReadWord(10));
+        }
+
+        [Fact]
+        public void FrameListCopiesKeepTheirOwnItemsAndHandlers()
+        {
+            int completed = 0;
+            MessageFrame first = new MessageFrame(), second = new MessageFrame();
+            var frames = new MessageFrames(-1, (s, e) => completed++) { first, second };
+            var copy = (MessageFrames)frames.DeepCopy();
+            copy.RemoveAt(0);
+            Assert.Equal(new[] { first, second }, frames);
+            copy.OnReceiveCompleted(null, null);
+            Assert.Equal(1, completed);
+
+            var lists = new MessageFramesList { frames, copy };
+            var listCopy = (MessageFramesList)lists.Clone();
+            listCopy.RemoveAt(0);
+            Assert.Equal(new[] { frames, copy }, lists);
         }
 
         [Fact]

@@ -62,6 +62,8 @@ namespace SELLEZO.Serial.Tests
                 Assert.Equal(0x00030609L, client.Register.ReadDWord(0x1000));
                 Assert.Equal(new byte[] { 0x06, 0x09 }, new[] { client.Register.ReadHiByte(0x1001), client.Register.ReadLoByte(0x1001) });
                 Assert.Equal(new List<byte> { 0x00, 0x03, 0x06 }, result.MessageList.GetReceivedData(1, 0, 3));
+                Assert.Equal(words.GetRange(248, 4), result.MessageList.GetReceivedData(1, 248, 4));
+                Assert.Equal(new List<byte> { 0x12, 0x34 }, result.MessageList.GetReceivedData(6, 0, 2));
                 var coils = client.Coils.ReadOutData(0, 16);
                 Assert.Equal(new[] { 3, 8, 10 }, Enumerable.Range(0, 16).Where(i => coils[i]));
                 var inputs = client.Coils.ReadInData(0, 16);
@@ -79,7 +81,22 @@ namespace SELLEZO.Serial.Tests
                 var result = Send(client.SendMessages, Frame(FunctionCode.ForceMultipleCoils, f => f.SetQueryInformation(0, 3, new List<bool> { true, false, true })));
                 Assert.Equal(ErrorCode.Success, result.ErrorCode);
                 Assert.Equal(new[] { true, false, true }, client.Coils.ReadOutData(0, 3));
+                Assert.Equal(ErrorCode.Success, Send(client.SendMessages, Frame(FunctionCode.WriteCoil, f => f.SetQueryInformation(5, true))).ErrorCode);
+                Assert.True(client.Coils.ReadOutData(5, 1)[0]);
+                var many = Frame(FunctionCode.ForceMultipleCoils, f => f.SetQueryInformation(0, 0, Enumerable.Repeat(true, 300).ToList()));
+                Assert.Equal(38, many.Query[0].Data.Count);
             }
+        }
+
+        [Fact]
+        public void CoilsWriteOnlyTheRequestedBits()
+        {
+            var coils = new SELLEZO.Serial.Data.Coils();
+            coils.WriteOutData(19, true);
+            coils.WriteOutDatas(16, 3, new List<byte> { 0x05 });
+            Assert.Equal(new[] { true, false, true, true }, coils.ReadOutData(16, 4));
+            coils.WriteOutDatas(20, 2, new List<bool> { true, true, true });
+            Assert.Equal(new[] { true, true, false }, coils.ReadOutData(20, 3));
         }
 
         [Fact]
@@ -143,6 +160,13 @@ namespace SELLEZO.Serial.Tests
             Assert.Equal(ErrorCode.Success, Check(badCrc, 0x81));
             Assert.Equal(ErrorCode.Success, Check(SimulatedController.WithCrc(1, 0x83, 2), 0x01));
             Assert.Equal(ErrorCode.Success, Check(SimulatedController.WithCrc(2, 3, 2, 0x12, 0x34), 0x22));
+
+            // A read split in two reports the first reply that fails.
+            var split = Frame(FunctionCode.ReadMultipleRegisters, f => f.SetQueryInformation(0, 130));
+            split.SetQueryMessage(1);
+            split.Response[0].Message = badCrc;
+            split.Response[1].Message = good;
+            Assert.Equal(ErrorCode.ChecksumError, split.UpdateDatas());
         }
 
         [Fact]
@@ -159,6 +183,17 @@ namespace SELLEZO.Serial.Tests
                 var watch = Stopwatch.StartNew();
                 Assert.Equal(ErrorCode.ReplyTimeoutError, absent.DeliverMessage(frame).Result);
                 Assert.True(watch.ElapsedMilliseconds >= 290, watch.ElapsedMilliseconds.ToString());
+
+                // A reply shorter than expected stops 100 ms after its last byte, on both paths.
+                var client = port.Clients.Single();
+                var shortReply = Frame(FunctionCode.ReadMultipleRegisters, f => f.SetQueryInformation(0, 1));
+                shortReply.SendCount = 1;
+                shortReply.Response[0].MessageCapacity = 20;
+                shortReply.SetQueryMessage(1);
+                watch.Restart();
+                Assert.Equal(ErrorCode.ReplyTimeoutError, client.DeliverMessage(shortReply).Result);
+                Assert.Equal(ErrorCode.ReplyTimeoutError, client.SyncDeliverMessage(new MessageFrames(shortReply)));
+                Assert.True(watch.ElapsedMilliseconds < 1000, watch.ElapsedMilliseconds.ToString());
             }
         }
 
@@ -200,6 +235,15 @@ namespace SELLEZO.Serial.Tests
 
                 active.IsOffline = true;
                 active.EnableCyclicTimer(true);
+                Thread.Sleep(700);
+                lock (polled) Assert.Equal(stopped, polled.Count);
+
+                // Disposing the port stops its polling.
+                active.IsOffline = false;
+                Assert.True(SpinWait.SpinUntil(() => { lock (polled) return polled.Count > stopped; }, 10000));
+                port.Dispose();
+                Thread.Sleep(400);
+                lock (polled) stopped = polled.Count;
                 Thread.Sleep(700);
                 lock (polled) Assert.Equal(stopped, polled.Count);
             }

@@ -15,7 +15,7 @@ namespace SELLEZO.Serial.Tests
             Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFE }, Mac.IntToBytes<int>(-2));
             Assert.Equal(new byte[] { 0, 0, 0, 0 }, Mac.IntToBytes<uint>(-1));
             Assert.Equal(new byte[] { 0, 0, 0, 1, 0, 0, 0, 0 }, Mac.IntToBytes<long>(0x100000000));
-            Assert.Equal(new byte[] { 0, 5 }, Mac.IntToBytes<byte>(5));
+            Assert.Equal(new byte[] { 5 }, Mac.IntToBytes<byte>(5));
         }
 
         [Fact]
@@ -29,6 +29,8 @@ namespace SELLEZO.Serial.Tests
             Assert.Equal(-2L, Mac.BitConverterToLong(new List<byte> { 0xFF, 0xFE }));
             Assert.Equal(0x0102030405060708UL, Mac.BitConverterToULong(new List<byte> { 1, 2, 3, 4, 5, 6, 7, 8 }));
             Assert.Equal(0x0102UL, Mac.BitConverterToULong(Mac.IntToBytes<ushort>(0x0102)));
+            Assert.Equal(0x010203, Mac.BitConverterToInt(new List<byte> { 1, 2, 3 }));
+            Assert.Equal(5u, Mac.BitConverterToUInt(new List<byte> { 5 }));
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace SELLEZO.Serial.Data
       int end1 = bAddress + bLength;
 
       // (終了1が)入力信号データの個数より大きい場合は、終了2を算出
-      if (end1 > data.Count)
+      if (end1 > bAddress + data.Count)
       {
         // The end is clipped to the number of supplied bits so that data is never read past its
         // end.
@@ -178,7 +178,7 @@ namespace SELLEZO.Serial.Data
       // 終了1を算出
       int end1 = bAddress + bLength;
       // データの個数より大きい場合は、終了2を算出
-      if (end1 > list.Count)
+      if (end1 > bAddress + list.Count)
       {
         // When bLength is more than 8 times the byte count, only the unpacked bits are written.
         end1 = bAddress + list.Count;

@@ -40,8 +40,8 @@ namespace SELLEZO.Serial.Modbus
         public override ErrorCode UpdateData(int index)
         {
             var func = base.UpdateData(index);
-            // Drops the first information byte of the reply and keeps the rest as data.
-            Response[index].Data = Response[index].Information.GetRange(1, Response[index].Information.Count - 1);
+            // Drops the two sub-function bytes of the reply and keeps the echoed data.
+            Response[index].Data = Response[index].Information.Skip(2).ToList();
             // チェックサムのバリデーションチェック
             if (!Response[index].ErrorCheck.SequenceEqual(Response[index].Message.GetRange(Response[index].Message.Count - 2, 2)))
             {

@@ -41,7 +41,7 @@ namespace SELLEZO.Serial.Modbus
         public Object Clone()
         {
             // A shallow copy, so the clone shares its MessageFrames items with this list.
-            return (Object)this.MemberwiseClone();
+            return (Object)this.DeepCopy();
         }
 
         /// <summary>
@@ -98,7 +98,11 @@ namespace SELLEZO.Serial.Modbus
         /// <returns>Objectで返されるので</returns>
         public Object Clone()
         {
-            return (Object)this.MemberwiseClone();
+            // A new list of the same frames and handlers; a memberwise copy would share the
+            // list's item array with this one.
+            var frames = new MessageFrames(this.Capacity, this.ReceiveCompleted, this.ReceiveProgress);
+            frames.AddRange(this);
+            return (Object)frames;
         }
 
         /// <summary>
@@ -107,8 +111,8 @@ namespace SELLEZO.Serial.Modbus
         /// <returns></returns>
         public MessageFrames DeepCopy()
         {
-            // This calls the memberwise Clone, so the copy shares its MessageFrame items and the
-            // delegate fields for its events.
+            // This calls Clone, so the copy shares its MessageFrame items and the handlers of its
+            // events.
             return (MessageFrames)Clone();
         }
 
@@ -188,10 +192,12 @@ namespace SELLEZO.Serial.Modbus
         /// <returns></returns>
         internal virtual List<byte> GetReceivedData(int index, int count)
         {
-            // Only the first Response frame is read, whatever the query count.
-            if (0 < this.Response.Count && index + count <= this.Response[0].Data.Count)
+            // The data of every Response frame is read in query order, so a read split into
+            // several requests is fetched as one block.
+            var data = this.Response.SelectMany(r => r.Data).ToList();
+            if (index + count <= data.Count)
             {
-                return this.Response[0].Data.GetRange(index, count);
+                return data.GetRange(index, count);
             }
             return null;
         }
@@ -262,6 +268,11 @@ namespace SELLEZO.Serial.Modbus
             for(int i = 0; i < this.Response.Count; i++)
             {
                 ee = UpdateData(i);
+                // Stops at the first reply that fails, so a later success cannot hide it.
+                if (ee != ErrorCode.Success)
+                {
+                    break;
+                }
             }
             return ee;
         }
@@ -545,8 +556,7 @@ namespace SELLEZO.Serial.Modbus
             foreach (Frame f in this.Query)
             {
                 // Message is built as station, function, Information, CRC, so the start address
-                // sits at index 2–3 and the low quantity byte at index 5, as StoreResponse
-                // expects.
+                // sits at index 2–3 and the quantity at index 4–5, as StoreResponse expects.
                 f.Message = new List<byte>() { (byte)StationAddress, (byte)FunctionCode }.Concat(f.Information).ToList();
                 f.Message.AddRange(f.GetCrc16(f.Message));
             }
@@ -578,8 +588,8 @@ namespace SELLEZO.Serial.Modbus
                 {
                     startAddress.Reverse();
                 }
-                // Only the low byte of the quantity is passed on, so a count over 255 is cut.
-                coils.WriteOutDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[5], this.Response[index].Data);
+                // The quantity is both bytes at index 4-5, so a count over 255 is kept.
+                coils.WriteOutDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[4] << 8 | this.Query[index].Message[5], this.Response[index].Data);
             }
         }
     }
@@ -644,7 +654,7 @@ namespace SELLEZO.Serial.Modbus
                 {
                     startAddress.Reverse();
                 }
-                coils.WriteInDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[5], this.Response[index].Data);
+                coils.WriteInDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[4] << 8 | this.Query[index].Message[5], this.Response[index].Data);
             }
         }
     }
@@ -727,11 +737,10 @@ namespace SELLEZO.Serial.Modbus
         public override void SetQueryInformation(ushort startAddress, ushort bit, List<bool> isOns)
         {
             FunctionCode = FunctionCode.ForceMultipleCoils;
-            // A longer list raises the count, but it is cut to a byte, so lists over 255 entries
-            // wrap.
+            // A longer list raises the count to its length.
             if (bit < isOns.Count)
             {
-                bit = (byte)isOns.Count;
+                bit = (ushort)isOns.Count;
             }
 
             List<byte> data = new List<byte>();
@@ -788,7 +797,7 @@ namespace SELLEZO.Serial.Modbus
             }
             // The reply only echoes start address and quantity, so the states are the ones the
             // query sent.
-            coils.WriteOutDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[5], this.Query[index].Data);
+            coils.WriteOutDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[4] << 8 | this.Query[index].Message[5], this.Query[index].Data);
         }
     }
 
@@ -833,9 +842,8 @@ namespace SELLEZO.Serial.Modbus
                 {
                     startAddress.Reverse();
                 }
-                // Message[5] is the low byte of the output value, so 0 is passed for both on and
-                // off.
-                coils.WriteOutDatas(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[5], this.Response[index].Data);
+                // Message[4] is the high byte of the output value: 0xFF for on, 0x00 for off.
+                coils.WriteOutData(BitConverter.ToUInt16(startAddress.ToArray(), 0), this.Query[index].Message[4] == 0xFF);
             }
         }
     }

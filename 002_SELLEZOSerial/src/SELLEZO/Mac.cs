@@ -44,9 +44,8 @@ namespace SELLEZO
             //符号なし8byte整数(ulong)',',変換した値の上限下限が型の制限を超えないようにしています
             else if (typeof(T) == typeof(UInt64))
             {
-                // The cast runs before the clamp, so a negative value wraps; -1 becomes
-                // ulong.MaxValue and eight 0xFF bytes.
-                bytes21 = BitConverter.GetBytes(ulong.Parse(Math.Max(0, Math.Min(ulong.MaxValue, unchecked((ulong)value))).ToString("d"))).ToList();
+                // A negative value is clamped to zero; a long never passes ulong.MaxValue.
+                bytes21 = BitConverter.GetBytes(ulong.Parse(Math.Max(0, value).ToString("d"))).ToList();
             }
             //符号付8byte整数(long)',',変換した値の上限下限が型の制限を超えないようにしています
             else if (typeof(T) == typeof(Int64))
@@ -57,9 +56,8 @@ namespace SELLEZO
             //符号なし1byte整数(byte)は、debug用の想定になります
             else
             {
-                // Any other T goes through byte.Parse, which throws outside 0 to 255, and it emits
-                // two bytes, not one; 5 gives 0x00 0x05.
-                bytes21 = BitConverter.GetBytes(Int16.Parse(byte.Parse(value.ToString()).ToString())).ToList();
+                // Any other T gives one byte, clamped to 0 to 255; 5 gives 0x05.
+                bytes21 = new List<byte> { byte.Parse(Math.Max(0, Math.Min(255, value)).ToString("d")) };
             }
             // BitConverter follows host order, so the reversal here is what makes the output
             // big-endian.
@@ -73,9 +71,9 @@ namespace SELLEZO
         //リトルエンディアン配列整数へ変換
         public static int BitConverterToInt(List<byte> datas)
         {
-            // bs is the same list as datas, so the Reverse below reorders the caller's list in
-            // place; a second call on the same list reads the bytes backwards.
-            List<byte> bs = datas;
+            // bs is a copy, so the caller's list keeps its order; zero bytes in front widen a
+            // shorter field, such as one or three bytes, to the width read.
+            List<byte> bs = new byte[Math.Max(0, (datas.Count <= 2 ? 2 : 4) - datas.Count)].Concat(datas).ToList();
             if (BitConverter.IsLittleEndian)
             {
                 bs.Reverse();
@@ -83,8 +81,6 @@ namespace SELLEZO
             //符号付2byte整数
             if (datas.Count <= 2)
             {
-                // A list of fewer than two bytes throws in BitConverter, as does a three-byte list
-                // below.
                 return BitConverter.ToInt16(bs.ToArray(), 0);
             }
             //符号付4byte整数
@@ -98,8 +94,8 @@ namespace SELLEZO
         //リトルエンディアン配列64bit整数へ変換
         public static long BitConverterToLong(List<byte> datas)
         {
-            // As in BitConverterToInt, the caller's list is reversed in place.
-            List<byte> bs = datas;
+            // As in BitConverterToInt, a widened copy is reversed, not the caller's list.
+            List<byte> bs = new byte[Math.Max(0, (datas.Count <= 2 ? 2 : datas.Count <= 4 ? 4 : 8) - datas.Count)].Concat(datas).ToList();
             if (BitConverter.IsLittleEndian)
             {
                 bs.Reverse();
@@ -124,8 +120,8 @@ namespace SELLEZO
         //リトルエンディアン配列Unsigned整数へ変換
         public static uint BitConverterToUInt(List<byte> datas)
         {
-            // The caller's list is reversed in place here as well.
-            List<byte> bs = datas;
+            // A widened copy is reversed here as well.
+            List<byte> bs = new byte[Math.Max(0, (datas.Count <= 2 ? 2 : 4) - datas.Count)].Concat(datas).ToList();
             if (BitConverter.IsLittleEndian)
             {
                 bs.Reverse();
@@ -145,8 +141,8 @@ namespace SELLEZO
         //リトルエンディアン配列64bitUnsigned整数へ変換
         public static ulong BitConverterToULong(List<byte> datas)
         {
-            // The caller's list is reversed in place here as well.
-            List<byte> bs = datas;
+            // A widened copy is reversed here as well.
+            List<byte> bs = new byte[Math.Max(0, (datas.Count <= 2 ? 2 : datas.Count <= 4 ? 4 : 8) - datas.Count)].Concat(datas).ToList();
             if (BitConverter.IsLittleEndian)
             {
                 bs.Reverse();

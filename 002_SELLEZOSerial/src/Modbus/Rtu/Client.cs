@@ -149,7 +149,13 @@ namespace SELLEZO.Serial.Modbus.Rtu {
             // Blocking on Result is possible here because DoWork runs on a pool thread, and
             // DeliverMessage awaits with ConfigureAwait(false), so its continuation does not need
             // this thread.
-            args.ErrorCode = task.Result;
+            try {
+                args.ErrorCode = task.Result;
+            }
+            catch (AggregateException) {
+                // A delivery that throws is reported as an I/O error and the worker goes on.
+                args.ErrorCode = ErrorCode.IoError;
+            }
             args.MessageList.AddRange(messages);
             messages.OnReceiveProgress(this, args);
 
@@ -263,10 +269,9 @@ namespace SELLEZO.Serial.Modbus.Rtu {
         public Task<ErrorCode> DeliverMessage(MessageFrame frame) => DeliverMessage(new MessageFrames(frame));
 
         private void SetBusy() {
-            lock (lockObj) {
-                // Spins until the shared port is free and then claims it. The lock only covers
-                // callers of this instance; other clients on the same port go through their own
-                // lock and meet only at the port's IsBusy flag.
+            lock ((object)Parent ?? lockObj) {
+                // Spins until the shared port is free and then claims it. The lock is taken on the
+                // port, so clients on one port check and claim its IsBusy flag one at a time.
                 while (IsBusy) { }
                 IsBusy = true;
             }
@@ -323,6 +328,10 @@ namespace SELLEZO.Serial.Modbus.Rtu {
             try {
                 foreach (var frame in frames) {
                     err = MonitorTransceiveMessage(frame);
+                    // Stops at the first frame that fails, so a later success cannot hide it.
+                    if (err != ErrorCode.Success) {
+                        break;
+                    }
                 }
             }
             finally {
@@ -417,6 +426,7 @@ namespace SELLEZO.Serial.Modbus.Rtu {
                         parent.Write(frame.Query[i].Message.ToArray(), 0, frame.Query[i].Message.Count);
                     }
                     catch (Exception) {
+                        err = ErrorCode.PortNotAvail;
                     }
                 }
                 catch (Exception) {
@@ -505,14 +515,11 @@ namespace SELLEZO.Serial.Modbus.Rtu {
                 err = ReceiveMonitorData(frame.Response[i].Message, (uint)size);
                 frame.Response[i].Date = DateTime.Now;
                 if (err == ErrorCode.Success) {
-                    // Decoding and storing run on a separate task, so the value returned is the
-                    // receive result. Register and Coils may change after this method has
-                    // returned.
-                    Task.Run(() => {
-                        err = frame.UpdateData(i);
-                        frame.StoreResponse(Register, i);
-                        frame.StoreResponse(Coils, i);
-                    });
+                    // Decoded and stored before returning, so a decode error is returned and the
+                    // next send cannot clear the reply first.
+                    err = frame.UpdateData(i);
+                    frame.StoreResponse(Register, i);
+                    frame.StoreResponse(Coils, i);
                 }
             }
             catch (Exception) {
@@ -542,7 +549,7 @@ namespace SELLEZO.Serial.Modbus.Rtu {
                         rcvlen = parent.BytesToRead;
                         if (rcvlen > 0) {
                             rcvTimer.Enabled = false;
-                            while (rcvlen >= 0 && len > 0 && err == ErrorCode.Success) {
+                            while (rcvlen > 0 && len > 0 && err == ErrorCode.Success) {
                                 recvDataBuf.Add((byte)parent.ReadByte());
                                 len--;
                                 rcvlen--;
@@ -579,7 +586,7 @@ namespace SELLEZO.Serial.Modbus.Rtu {
                         rcvlen = Parent.BytesToRead;
                         if (rcvlen > 0) {
                             rcvTimer.Enabled = false;
-                            while (rcvlen >= 0 && len > 0 && err == ErrorCode.Success) {
+                            while (rcvlen > 0 && len > 0 && err == ErrorCode.Success) {
                                 recvDataBuf.Add((byte)Parent.ReadByte());
                                 len--;
                                 rcvlen--;
@@ -617,7 +624,7 @@ namespace SELLEZO.Serial.Modbus.Rtu {
                             // Each read takes no more than what is buffered and no more than what
                             // is still expected.
                             i += Parent.Read(buf, i, Math.Min(tmpLen, rcvLen));
-                            tmpLen -= rcvLen;
+                            tmpLen = (int)len - i;
                             if (err == ErrorCode.Success) {
                                 rcvTimer.SetExpireMs(TimeoutMs);
                             }

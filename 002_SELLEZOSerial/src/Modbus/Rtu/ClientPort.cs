@@ -207,17 +207,17 @@ namespace SELLEZO.Serial.Modbus.Rtu
         {
             if (!this._disposed)
             {
-                // The port and timer are released only on the finalizer path (disposing false); an
-                // explicit Dispose leaves them to base.Dispose.
-                if (!disposing)
+                // Set first: ClosePort closes through here again. Close() also comes here and the
+                // port may be opened again, so the timer is stopped, which releases its thread-pool
+                // timer, and not disposed. The finalizer path touches no managed object.
+                this._disposed = true;
+                if (disposing)
                 {
                     this.ClosePort();
                     this.cyclicTimer?.Stop();
-                    this.cyclicTimer?.Dispose();
                 }
 
                 base.Dispose(disposing);
-                this._disposed = true;
             }
         }
 
@@ -287,15 +287,21 @@ namespace SELLEZO.Serial.Modbus.Rtu
                 {
                     duringCyclic = true;
                     // Takes a snapshot so clients that become active or inactive during the poll
-                    // don't alter the loop.
-                    foreach (var c in new List<Client>(CurrentClients))
+                    // don't alter the loop. The flag is cleared even when the poll throws.
+                    try
                     {
-                        if (c?.IsOffline != true)
+                        foreach (var c in new List<Client>(CurrentClients))
                         {
-                            c?.SendCyclicMessage();
+                            if (c?.IsOffline != true)
+                            {
+                                c?.SendCyclicMessage();
+                            }
                         }
                     }
-                    duringCyclic = false;
+                    finally
+                    {
+                        duringCyclic = false;
+                    }
                 }
             }
         }
@@ -475,6 +481,8 @@ namespace SELLEZO.Serial.Modbus.Rtu
             }
             catch (Exception)
             {
+                // A failure is reported as an I/O error, not as a unit that did not answer.
+                ((ReceiveEventArgs)e.Result).ErrorCode = ErrorCode.IoError;
             }
         }
 
@@ -589,8 +597,15 @@ namespace SELLEZO.Serial.Modbus.Rtu
 
                     task = client.DeliverMessage(messages);
                     // Blocks the worker until this client's exchange ends; only the last client's
-                    // code is kept.
-                    args.ErrorCode = task.Result;
+                    // code is kept. A delivery that throws is reported as an I/O error.
+                    try
+                    {
+                        args.ErrorCode = task.Result;
+                    }
+                    catch (AggregateException)
+                    {
+                        args.ErrorCode = ErrorCode.IoError;
+                    }
                     args.MessageList.AddRange(messages);
                     messages.OnReceiveProgress(this, args);
                     this.GetLog?.Invoke(this, args);
@@ -639,6 +654,8 @@ namespace SELLEZO.Serial.Modbus.Rtu
             {
                 FindClientParameter param = e.Argument as FindClientParameter;
                 ErrorCode errCode = ErrorCode.ReplyTimeoutError;
+                // Polling stops before the client list is cleared and the port closed.
+                EnableCyclicTimer(false);
                 // The port is closed first so OpenPort can set each baud rate; this also clears
                 // earlier clients.
                 this.ClosePort();
@@ -732,11 +749,11 @@ namespace SELLEZO.Serial.Modbus.Rtu
                     }
                     else
                     {
-                        // If the port won't open, the port's full Max of progress events is raised
-                        // so the parent's event count still reaches its total.
-                        args.Value = args.Max;
+                        // If the port won't open, this rate's progress events are raised, one per
+                        // address, so the parent's event count still reaches its total.
+                        args.Value += param.IdList.Count;
                         //無限ループ防止
-                        for (int i = 0; i < args.Max; i++)
+                        for (int i = 0; i < param.IdList.Count; i++)
                         {
                             this.ReceiveProgress?.Invoke(this, args);
                         }
@@ -748,6 +765,10 @@ namespace SELLEZO.Serial.Modbus.Rtu
             }
             catch (Exception)
             {
+                // A search that fails is reported as an I/O error, not as a normal finish.
+                var args = e.Result as ReceiveEventArgs ?? new ReceiveEventArgs(ErrorCode.IoError);
+                args.ErrorCode = ErrorCode.IoError;
+                e.Result = args;
             }
         }
         #endregion

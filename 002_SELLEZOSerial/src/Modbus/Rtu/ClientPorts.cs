@@ -137,6 +137,8 @@ namespace SELLEZO.Serial.Modbus.Rtu
         public ClientPorts(IContainer container)
             : this()
         {
+            // Disposed with its container, which closes the ports.
+            container.Add(this);
         }
 
         /// <summary>
@@ -271,6 +273,8 @@ namespace SELLEZO.Serial.Modbus.Rtu
                     port.ReceiveProgress -= ClientPort_ReceiveProgress;
                     port.ReceiveCompleted -= ReceiveCompletedGetAvailableClients;
                     port.ReceiveCompleted += ReceiveCompletedGetAvailableClients;
+                    port.ReceiveProgress -= ReceiveProgressGetAvailableClients;
+                    port.ReceiveProgress += ReceiveProgressGetAvailableClients;
                     port.FindClient(new FindClientParameter(addressList, baudrateList));
                 }
             }
@@ -342,12 +346,15 @@ namespace SELLEZO.Serial.Modbus.Rtu
         /// <param name="e"></param>
         public void ReceiveProgressGetAvailableClients(object sender, ReceiveEventArgs e)
         {
-            // These handlers are raised from worker threads as well as the UI thread, and the
-            // counters have no lock.
-            this.progressCount++;
+            // These handlers are raised from worker threads as well as the UI thread, so the
+            // counters are changed under a lock.
+            lock (this.lockSearchObj)
+            {
+                this.progressCount++;
 
-            getAvailableArgs.Max = this.waitCount;
-            getAvailableArgs.Value = this.progressCount;
+                getAvailableArgs.Max = this.waitCount;
+                getAvailableArgs.Value = this.progressCount;
+            }
 
             GetAvailableReceiveProgress?.Invoke(this, getAvailableArgs);
         }
@@ -359,29 +366,43 @@ namespace SELLEZO.Serial.Modbus.Rtu
         /// <param name="e"></param>
         public void ReceiveCompletedGetAvailableClients(object sender, ReceiveEventArgs e)
         {
-            this.completedCount++;
-            ClientPort port = (ClientPort)sender;
-            if ((port?.Clients.Count ?? 0) > 0)
+            // Ports finish on their own worker threads, so the count and lists change under a lock;
+            // the handlers are called outside it.
+            bool finished;
+            lock (this.lockSearchObj)
             {
-                // A port with clients leaves search mode: its completion is sent on to the message
-                // lists and it joins SerialPorts.
-                port.ReceiveCompleted -= ReceiveCompletedGetAvailableClients;
-                port.ReceiveCompleted += ClientPort_ReceiveCompleted;
-                port.ReceiveProgress += ClientPort_ReceiveProgress;
-                SerialPorts.Add(port);
-                getAvailableArgs.MessageList.AddRange(e.MessageList);
-            }
+                this.completedCount++;
+                ClientPort port = (ClientPort)sender;
+                if ((port?.Clients.Count ?? 0) > 0)
+                {
+                    // A port with clients leaves search mode: its completion is sent on to the
+                    // message lists and it joins SerialPorts.
+                    port.ReceiveCompleted -= ReceiveCompletedGetAvailableClients;
+                    port.ReceiveProgress -= ReceiveProgressGetAvailableClients;
+                    port.ReceiveCompleted += ClientPort_ReceiveCompleted;
+                    port.ReceiveProgress += ClientPort_ReceiveProgress;
+                    SerialPorts.Add(port);
+                    getAvailableArgs.MessageList.AddRange(e.MessageList);
+                }
+                else if (port != null)
+                {
+                    // A port where no client answered is closed and released.
+                    this.ClosePort(port);
+                }
 
-            getAvailableArgs.ErrorCode = e.ErrorCode;
-            if (e.ErrorCode != ErrorCode.Canceled)
-            {
-                // Unless cancelled, the overall result is Success once any port so far has
-                // clients.
-                getAvailableArgs.ErrorCode = 0 < SerialPorts.Count ? ErrorCode.Success : ErrorCode.PortNotAvail;
+                getAvailableArgs.ErrorCode = e.ErrorCode;
+                if (e.ErrorCode != ErrorCode.Canceled)
+                {
+                    // Unless cancelled, the overall result is Success once any port so far has
+                    // clients.
+                    getAvailableArgs.ErrorCode = 0 < SerialPorts.Count ? ErrorCode.Success : ErrorCode.PortNotAvail;
+                }
+
+                finished = this.findPortCount == this.completedCount;
             }
 
             //全ポートの検索が完了したときのみ、Allイベントを実行
-            if (this.findPortCount == this.completedCount)
+            if (finished)
             {
                 GetAvailableReceiveCompleted?.Invoke(this, getAvailableArgs);
             }
@@ -416,6 +437,11 @@ namespace SELLEZO.Serial.Modbus.Rtu
         /// 全体受信状態通知用の引数です。
         /// </summary>
         private ReceiveEventArgs getAvailableArgs;
+
+        /// <summary>
+        /// 検索の集計制御用のロックオブジェクトです。
+        /// </summary>
+        private readonly object lockSearchObj = new object();
         #endregion
 
         /// <summary>

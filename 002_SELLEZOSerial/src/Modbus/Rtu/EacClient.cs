@@ -153,36 +153,45 @@ namespace SELLEZO.Serial.Modbus.Rtu
             EnableCyclicTimer(false);
 
 
-            var message1 = new MessageFrame
+            try
             {
-                ErrorCodeMask = 0x23, //AlarmOccurred Busy Operating
-            };
-            message1.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'I', (byte)'N', (byte)'F', (byte)'O' }, true, true);
-            message1.SetQueryMessage(StationAddress);
-            // The expected reply size follows the log info length from the model name, so
-            // UpdateModelName must have run first.
-            message1.Response.First().MessageCapacity = (int)LogInfoLength;
-            func = this.DeliverMessage(message1).Result;
-            argument.MessageList.Add(message1);
-
-            // Entries are only requested when the info reply arrived and was accepted by the alarm
-            // list.
-            if ((func == ErrorCode.Success) && (AlarmLogDataList.SetInfo(message1.Response[0].Message) == true))
-            {
-                var message2 = new MessageFrame
+                var message1 = new MessageFrame
                 {
                     ErrorCodeMask = 0x23, //AlarmOccurred Busy Operating
                 };
-                message2.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'A', (byte)'L', (byte)'R', (byte)'M' }, true, true);
-                message2.SetQueryMessage(StationAddress);
-                // Fixed capacity for the alarm entry reply.
-                message2.Response.First().MessageCapacity = 2050;
-                func = this.DeliverMessage(message2).Result;
-                argument.MessageList.Add(message2);
-                if(func == ErrorCode.Success)
+                message1.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'I', (byte)'N', (byte)'F', (byte)'O' }, true, true);
+                message1.SetQueryMessage(StationAddress);
+                // The expected reply size follows the log info length from the model name, so
+                // UpdateModelName must have run first.
+                message1.Response.First().MessageCapacity = (int)LogInfoLength;
+                func = this.DeliverMessage(message1).Result;
+                argument.MessageList.Add(message1);
+
+                // Entries are only requested when the info reply arrived and was accepted by the alarm
+                // list.
+                if ((func == ErrorCode.Success) && (AlarmLogDataList.SetInfo(message1.Response[0].Message) == true))
                 {
-                    AlarmLogDataList.SetData(message2.Response[0].Message);
+                    var message2 = new MessageFrame
+                    {
+                        ErrorCodeMask = 0x23, //AlarmOccurred Busy Operating
+                    };
+                    message2.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'A', (byte)'L', (byte)'R', (byte)'M' }, true, true);
+                    message2.SetQueryMessage(StationAddress);
+                    // Fixed capacity for the alarm entry reply.
+                    message2.Response.First().MessageCapacity = 2050;
+                    func = this.DeliverMessage(message2).Result;
+                    argument.MessageList.Add(message2);
+                    if(func == ErrorCode.Success)
+                    {
+                        AlarmLogDataList.SetData(message2.Response[0].Message);
+                    }
                 }
+            }
+            catch (Exception)
+            {
+                // A delivery or an alarm list that fails ends the fetch as an I/O error, and
+                // polling is resumed all the same.
+                func = ErrorCode.IoError;
             }
             EnableCyclicTimer(true);
             // The result reports the last request made, so a failed entry fetch hides a successful
