@@ -136,10 +136,9 @@ namespace SELLEZO.Forms
 				// 枠線が見えないようになり、実質、枠無し状態となる。
 				ControlPaint.DrawMenuGlyph(pevent.Graphics, rect.X + 2, rect.Y, rect.Width - 2, rect.Height, MenuGlyph.Checkmark, this.CheckColor, _currentBoxBackColor);
 			}
-			var pen = new Pen(BoxBorderColor, BoxBorderWeight) { LineJoin = LineJoin.Round };
-			using (var p = pen)
+			using (var pen = new Pen(BoxBorderColor, BoxBorderWeight) { LineJoin = LineJoin.Round })
 			{
-				pevent.Graphics.DrawPath(p, gp);
+				pevent.Graphics.DrawPath(pen, gp);
 			}
 			using (var sb = new SolidBrush(this.ForeColor))
 			{

@@ -148,10 +148,9 @@ namespace SELLEZO.Forms
 
             // 枠を描く
             graphics.SmoothingMode = SmoothingMode.AntiAlias;
-            var pen = new Pen(DiameterBorderColor, DiameterBorderWeight) { LineJoin = LineJoin.Round };
-            using (var p = pen)
+            using (var pen = new Pen(DiameterBorderColor, DiameterBorderWeight) { LineJoin = LineJoin.Round })
             {
-                graphics.DrawEllipse(p, rect);
+                graphics.DrawEllipse(pen, rect);
             }
 
             if (Checked(value))
@@ -160,8 +159,8 @@ namespace SELLEZO.Forms
                 {
                     // Inner inset on each side is half the difference. For example, 16 − 9 = 7
                     // gives 3.5 px.
-                    var marginRatio = Diameter - InnerDiameter;
-                    graphics.FillEllipse(sb, new RectangleF(rect.Left + marginRatio / 2F, rect.Top + marginRatio / 2F, rect.Width - marginRatio, rect.Height - marginRatio));
+                    var margin = Diameter - InnerDiameter;
+                    graphics.FillEllipse(sb, new RectangleF(rect.Left + margin / 2F, rect.Top + margin / 2F, rect.Width - margin, rect.Height - margin));
                 }
             }
             // Smoothing is reset because the Graphics is shared with the rest of the grid's

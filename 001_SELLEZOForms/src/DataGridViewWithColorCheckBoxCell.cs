@@ -32,10 +32,9 @@ namespace SELLEZO.Forms
                     graphics.FillRectangle(sb, rect);
                 }
             }
-            var pen = new Pen(Color.Silver, 0.7F) { LineJoin = LineJoin.Round };
-            using (var p = pen)
+            using (var pen = new Pen(Color.Silver, 0.7F) { LineJoin = LineJoin.Round })
             {
-                graphics.DrawRectangle(p, rect);
+                graphics.DrawRectangle(pen, rect);
             }
         }
     }

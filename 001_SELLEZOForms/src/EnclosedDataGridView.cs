@@ -58,10 +58,10 @@ namespace SELLEZO.Forms
         private void InitHeaderStyle()
         {
             // 初期化
-            foreach (var item in this.Columns)
+            foreach (DataGridViewColumn column in this.Columns)
             {
-                (item as DataGridViewColumn).DividerWidth = 0;
-                var style = (item as DataGridViewColumn).HeaderCell.Style;
+                column.DividerWidth = 0;
+                var style = column.HeaderCell.Style;
                 style.BackColor = style.SelectionBackColor = style.ForeColor = style.SelectionForeColor = Color.Empty;
             }
             // Sorts the stored list in place, so the first and last entries mark the outer edges
@@ -136,9 +136,9 @@ namespace SELLEZO.Forms
                         }
                         if (0 <= top)
                         {
-                            using (var brush = new Pen(HighlightBackColor, 5.0f))
+                            using (var pen = new Pen(HighlightBackColor, 5.0f))
                             {
-                                e.Graphics.DrawLine(brush, e.CellBounds.X, top, e.CellBounds.Right - 1, top);
+                                e.Graphics.DrawLine(pen, e.CellBounds.X, top, e.CellBounds.Right - 1, top);
                             }
                         }
                     }

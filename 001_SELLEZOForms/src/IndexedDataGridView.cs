@@ -1,4 +1,3 @@
-using SELLEZO.Forms;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;

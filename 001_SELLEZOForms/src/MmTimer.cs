@@ -144,7 +144,7 @@ namespace SELLEZO.Forms
                 desposed = true;
                 // Stops the native timer and ends its resolution period before the callback goes.
                 Enabled = false;
-                MmTimer.UnsafeNativeMethods.DeleteCriticalSection(ref criticalSection);
+                UnsafeNativeMethods.DeleteCriticalSection(ref criticalSection);
                 //タイマーイベントと関連づけをはずす
                 teHandler -= new TimerEventHandler(TimerProc);
                 Tick = null;
@@ -171,7 +171,7 @@ namespace SELLEZO.Forms
             //テイマーイベント生成
             teHandler += TimerProc;
             // オブジェクト初期化
-            MmTimer.UnsafeNativeMethods.InitializeCriticalSection(out criticalSection);
+            UnsafeNativeMethods.InitializeCriticalSection(out criticalSection);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace SELLEZO.Forms
                 IsExpired = true;
 
                 //処理が終わるまで別の処理が実行されないようにする
-                MmTimer.UnsafeNativeMethods.EnterCriticalSection(ref criticalSection);
+                UnsafeNativeMethods.EnterCriticalSection(ref criticalSection);
                 // The finally block leaves the section even when a Tick handler throws.
                 try
                 {
@@ -243,7 +243,7 @@ namespace SELLEZO.Forms
                 finally
                 {
                     // クリティカルセクション解放 
-                    MmTimer.UnsafeNativeMethods.LeaveCriticalSection(ref criticalSection);
+                    UnsafeNativeMethods.LeaveCriticalSection(ref criticalSection);
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace SELLEZO.Forms
                     e.Graphics.FillRectangle(backgroundBrush, this.ClientRectangle);
 
                     //プログレスバーの全体の幅に対する値の割合を求める
-                    int barWidth = (int)((double)this.ClientSize.Width * (double)(this.Value - this.Minimum) / (this.Maximum - this.Minimum));
+                    int barWidth = (int)((double)this.ClientSize.Width * (this.Value - this.Minimum) / (this.Maximum - this.Minimum));
                     // Example: ClientSize.Width 200, range 0 to 50, Value 20 gives an 80 px bar
                     // drawn from the left edge over the full height.
                     Rectangle barRectangle = new Rectangle(0, 0, barWidth, this.ClientSize.Height);
