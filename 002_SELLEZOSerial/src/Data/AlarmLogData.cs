@@ -184,8 +184,8 @@ namespace SELLEZO.Serial.Data
 
                     // Memory address of the block; slot 3 is 0x7800 + 0x30 = 0x7830.
                     uint address = StartEepAddress + i * BlockSize;
-                    // Equals BlockSize; byte offsets within each block are fixed from 0 to 15.
-                    int blockNumber = (int)i * 16;
+                    // Byte offsets within each block are fixed from 0 to 15.
+                    int blockNumber = (int)(i * BlockSize);
                     uint operatingTime = Mac.BitConverterToUInt(data.GetRange(blockNumber + 0, 4));
                     int alarmNo = data.GetRange(blockNumber + 4, 1)[0];
                     int torque = data.GetRange(blockNumber + 5, 1)[0];
@@ -468,8 +468,8 @@ namespace SELLEZO.Serial.Data
 
         private string GetPowerSupply(int value)
         {
-            const double power = 4.0960001945495605;
-            const double gain = 11.909090995788574;
+            const double power = 4.096f;
+            const double gain = 11.909091f;
             // Converts a 10-bit reading with fixed reference and gain factors; 1023 gives about
             // 4.096 × 11.909 ≈ 48.78.
             return string.Format("{0:F2}", value / 1023.0 * power * gain);

@@ -110,11 +110,11 @@ namespace SELLEZO.Serial.Data
       if (isOutput == true)
       {
         // There is no range check here; an index outside 0..127 throws.
-        this.Outputs[(int)bAddress] = data;
+        this.Outputs[bAddress] = data;
       }
       else
       {
-        this.Inputs[(int)bAddress] = data;
+        this.Inputs[bAddress] = data;
       }
       return true;
     }

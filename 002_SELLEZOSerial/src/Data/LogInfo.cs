@@ -21,9 +21,9 @@ namespace SELLEZO.Serial.Data
       get { return _alarmNextAddress; }
       private set
       {
-        // Values outside 30720..32752 are silently ignored, so the property keeps its previous
-        // value (zero on a fresh instance).
-        if (30720u <= value && value <= 32752u)
+        // Values outside StartEepAddress..EndEepAddress are silently ignored, so the property
+        // keeps its previous value (zero on a fresh instance).
+        if (AlarmLogDataList.StartEepAddress <= value && value <= AlarmLogDataList.EndEepAddress)
         {
           _alarmNextAddress = value;
         }
@@ -64,8 +64,8 @@ namespace SELLEZO.Serial.Data
     public uint StartIndex
     {
       // At the base address reading starts from index 128; otherwise the offset is counted in
-      // 16-byte records, so 30752 gives index 2.
-      get { return (AlarmNextAddress == 30720u) ? 128u : (AlarmNextAddress - 30720u) / 16; }
+      // 16-byte records, so 0x7820 gives index 2.
+      get { return (AlarmNextAddress == AlarmLogDataList.StartEepAddress) ? AlarmLogDataList.MaxAlarmDataCount : (AlarmNextAddress - AlarmLogDataList.StartEepAddress) / AlarmLogDataList.BlockSize; }
     }
 
     public LogInfo(List<byte> infoData)

@@ -41,7 +41,7 @@ namespace SELLEZO.Serial.Modbus
         public Object Clone()
         {
             // A shallow copy, so the clone shares its MessageFrames items with this list.
-            return (Object)this.DeepCopy();
+            return this.DeepCopy();
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace SELLEZO.Serial.Modbus
             // list's item array with this one.
             var frames = new MessageFrames(this.Capacity, this.ReceiveCompleted, this.ReceiveProgress);
             frames.AddRange(this);
-            return (Object)frames;
+            return frames;
         }
 
         /// <summary>
@@ -264,17 +264,17 @@ namespace SELLEZO.Serial.Modbus
         /// </summary>
         public ErrorCode UpdateDatas()
         {
-            ErrorCode ee = ErrorCode.Success;
+            ErrorCode result = ErrorCode.Success;
             for(int i = 0; i < this.Response.Count; i++)
             {
-                ee = UpdateData(i);
+                result = UpdateData(i);
                 // Stops at the first reply that fails, so a later success cannot hide it.
-                if (ee != ErrorCode.Success)
+                if (result != ErrorCode.Success)
                 {
                     break;
                 }
             }
-            return ee;
+            return result;
         }
 
         /// <summary>
@@ -289,22 +289,23 @@ namespace SELLEZO.Serial.Modbus
             {
                 Response[index].FunctionCode = Response[index].Message.GetRange(1, 1)[0];
 
-                // The reply must come from this station unless the mask already holds the 0x22
-                // bits, which turns the check off.
-                if ((Response[index].Message.GetRange(0, 1)[0] != this.StationAddress) && ((this.ErrorCodeMask | 0x22) != this.ErrorCodeMask))
+                // The reply must come from this station unless the mask already holds the
+                // IllegalAddressResponse bits, which turns the check off.
+                if ((Response[index].Message.GetRange(0, 1)[0] != this.StationAddress) && ((this.ErrorCodeMask | (ulong)ErrorCode.IllegalAddressResponse) != this.ErrorCodeMask))
                 {
                     return ErrorCode.IllegalAddressResponse;
                 }
-                // The top bit of the function code marks an exception reply; mask bit 0x01 turns
-                // this check off.
-                if (((Response[index].Message.GetRange(1, 1)[0] & 0x80) > 0) && ((this.ErrorCodeMask | 0x01) != this.ErrorCodeMask))
+                // The top bit of the function code marks an exception reply; the mask bit of
+                // IllegalArgumentError turns this check off.
+                if (((Response[index].Message.GetRange(1, 1)[0] & 0x80) > 0) && ((this.ErrorCodeMask | (ulong)ErrorCode.IllegalArgumentError) != this.ErrorCodeMask))
                 {
                     return ErrorCode.IllegalArgumentError;
                 }
                 // The last two bytes are the received CRC. ErrorCheck recomputes it over
-                // everything before them, low byte first; mask bits 0x81 turn the check off.
+                // everything before them, low byte first; the ChecksumError mask bits turn the
+                // check off.
                 List<byte> checksum = Response[index].Message.GetRange(Response[index].Message.Count - 2, 2);
-                if ((!Response[index].ErrorCheck.SequenceEqual(checksum)) && ((this.ErrorCodeMask | 0x81) != this.ErrorCodeMask))
+                if ((!Response[index].ErrorCheck.SequenceEqual(checksum)) && ((this.ErrorCodeMask | (ulong)ErrorCode.ChecksumError) != this.ErrorCodeMask))
                 {
                     return ErrorCode.ChecksumError;
                 }
@@ -746,13 +747,13 @@ namespace SELLEZO.Serial.Modbus
             List<byte> data = new List<byte>();
             // Bits are packed low bit first, eight to a byte; on, off, on packs to 0x05. A list
             // shorter than bit throws here.
-            for (int index3 = 0; index3 < bit; index3++)
+            for (int index = 0; index < bit; index++)
             {
-                if ((index3 % 8) == 0)
+                if ((index % 8) == 0)
                 {
                     data.Add(0x00);
                 }
-                data[data.Count - 1] |= (byte)(Convert.ToByte(isOns[index3]) << (index3 % 8));
+                data[data.Count - 1] |= (byte)(Convert.ToByte(isOns[index]) << (index % 8));
             }
             Query.Add(new Frame
             {

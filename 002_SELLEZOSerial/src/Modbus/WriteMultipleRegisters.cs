@@ -25,7 +25,7 @@ namespace SELLEZO.Serial.Modbus
                 var requestWords = Math.Min(remainWords, (ushort)0x7C);
                 // Word offset from the start address times two gives the byte offset into the
                 // data; the list must hold at least two bytes per requested word.
-                var data = datas.GetRange(((int)currentAddress - (int)startAddress) << 1, requestWords << 1);
+                var data = datas.GetRange((currentAddress - startAddress) << 1, requestWords << 1);
                 Query.Add(new Frame
                 {
                     FunctionCode = (byte)FunctionCode,

@@ -16,56 +16,56 @@ namespace SELLEZO
         {
             // The result is always big-endian: the value is clamped to the range of T, converted,
             // then reversed on little-endian hosts.
-            List<Byte> bytes21 = new List<byte>();
+            List<Byte> bytes = new List<byte>();
             //符号付2byte整数(short)',',変換した値の上限下限が型の制限を超えないようにしています
             if (typeof(T) == typeof(Int16))
             {
                 // Clamping comes before the parse, so out-of-range input saturates rather than
                 // throwing; 40000 becomes 32767, giving 0x7F 0xFF.
-                bytes21 = BitConverter.GetBytes(short.Parse(Math.Max(-32768, Math.Min(32767, value)).ToString("d"))).ToList();
+                bytes = BitConverter.GetBytes(short.Parse(Math.Max(short.MinValue, Math.Min(short.MaxValue, value)).ToString("d"))).ToList();
             }
             //符号なし2byte整数(ushort)',',変換した値の上限下限が型の制限を超えないようにしています
             else if (typeof(T) == typeof(UInt16))
             {
-                bytes21 = BitConverter.GetBytes(ushort.Parse(Math.Max(0, Math.Min(65535, value)).ToString("d"))).ToList();
+                bytes = BitConverter.GetBytes(ushort.Parse(Math.Max(0, Math.Min(ushort.MaxValue, value)).ToString("d"))).ToList();
             }
             //符号なし4byte整数(uint)',',変換した値の上限下限が型の制限を超えないようにしています
             else if (typeof(T) == typeof(UInt32))
             {
                 // The uint branch clamps only from below to zero, so a negative value gives four
                 // zero bytes.
-                bytes21 = BitConverter.GetBytes(uint.Parse(Math.Max(0, Math.Min(4294967295, value)).ToString("d"))).ToList();
+                bytes = BitConverter.GetBytes(uint.Parse(Math.Max(0, Math.Min(uint.MaxValue, value)).ToString("d"))).ToList();
             }
             //符号付4byte整数(int)',',変換した値の上限下限が型の制限を超えないようにしています
             else if (typeof(T) == typeof(Int32))
             {
-                bytes21 = BitConverter.GetBytes(int.Parse(Math.Max(-2147483648, Math.Min(2147483647, value)).ToString("d"))).ToList();
+                bytes = BitConverter.GetBytes(int.Parse(Math.Max(int.MinValue, Math.Min(int.MaxValue, value)).ToString("d"))).ToList();
             }
             //符号なし8byte整数(ulong)',',変換した値の上限下限が型の制限を超えないようにしています
             else if (typeof(T) == typeof(UInt64))
             {
                 // A negative value is clamped to zero; a long never passes ulong.MaxValue.
-                bytes21 = BitConverter.GetBytes(ulong.Parse(Math.Max(0, value).ToString("d"))).ToList();
+                bytes = BitConverter.GetBytes(ulong.Parse(Math.Max(0, value).ToString("d"))).ToList();
             }
             //符号付8byte整数(long)',',変換した値の上限下限が型の制限を超えないようにしています
             else if (typeof(T) == typeof(Int64))
             {
-                bytes21 = BitConverter.GetBytes(long.Parse(Math.Max(long.MinValue, Math.Min(long.MaxValue, value)).ToString("d"))).ToList();
+                bytes = BitConverter.GetBytes(long.Parse(Math.Max(long.MinValue, Math.Min(long.MaxValue, value)).ToString("d"))).ToList();
 
             }
             //符号なし1byte整数(byte)は、debug用の想定になります
             else
             {
                 // Any other T gives one byte, clamped to 0 to 255; 5 gives 0x05.
-                bytes21 = new List<byte> { byte.Parse(Math.Max(0, Math.Min(255, value)).ToString("d")) };
+                bytes = new List<byte> { byte.Parse(Math.Max(0, Math.Min(byte.MaxValue, value)).ToString("d")) };
             }
             // BitConverter follows host order, so the reversal here is what makes the output
             // big-endian.
             if (BitConverter.IsLittleEndian)
             {
-                bytes21.Reverse();
+                bytes.Reverse();
             }
-            return bytes21;
+            return bytes;
         }
 
         //リトルエンディアン配列整数へ変換

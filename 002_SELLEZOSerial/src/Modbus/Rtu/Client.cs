@@ -74,8 +74,8 @@ namespace SELLEZO.Serial.Modbus.Rtu {
                     // args.
                     isUpdateMessageFrames = true;
                     if(value != null) {
-                        foreach (var messages2 in value) {
-                            foreach (var message in messages2) {
+                        foreach (var messages in value) {
+                            foreach (var message in messages) {
                                 // Cyclic frames are sent only once per poll, with no retry. The
                                 // station address is written into them now, so a later change to
                                 // StationAddress reaches them only when this property is assigned
@@ -269,7 +269,7 @@ namespace SELLEZO.Serial.Modbus.Rtu {
         public Task<ErrorCode> DeliverMessage(MessageFrame frame) => DeliverMessage(new MessageFrames(frame));
 
         private void SetBusy() {
-            lock ((object)Parent ?? lockObj) {
+            lock (Parent ?? lockObj) {
                 // Spins until the shared port is free and then claims it. The lock is taken on the
                 // port, so clients on one port check and claim its IsBusy flag one at a time.
                 while (IsBusy) { }

@@ -626,11 +626,11 @@ namespace SELLEZO.Serial.Modbus.Rtu
         /// <param name="e"></param>
         private void FindControlWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            var errCode = e.Result as ReceiveEventArgs;
+            var args = e.Result as ReceiveEventArgs;
 
             if (e.Cancelled)
             {
-                errCode.ErrorCode = ErrorCode.Canceled;
+                args.ErrorCode = ErrorCode.Canceled;
             }
 
             // Polling starts only when this port found at least one client.
@@ -639,8 +639,8 @@ namespace SELLEZO.Serial.Modbus.Rtu
                 EnableCyclicTimer(true);
             }
 
-            this.ReceiveCompleted?.Invoke(this, errCode);
-            this.GetLog?.Invoke(this, errCode);
+            this.ReceiveCompleted?.Invoke(this, args);
+            this.GetLog?.Invoke(this, args);
         }
 
         /// <summary>

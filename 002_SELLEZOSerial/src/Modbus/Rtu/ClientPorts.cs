@@ -450,40 +450,40 @@ namespace SELLEZO.Serial.Modbus.Rtu
         /// <returns>ClientPortオブジェクト配列</returns>
         public List<ClientPort> GetAvailablePorts()
         {
-            var Ports = new List<ClientPort>();
+            var ports = new List<ClientPort>();
             //COMポートを取得する
-            var Class = new ManagementClass("Win32_PnPEntity");
+            var pnpEntity = new ManagementClass("Win32_PnPEntity");
             // Enumerates Plug and Play devices through WMI; only names containing "(COM" are
             // treated as serial ports.
-            foreach (var Object in Class.GetInstances())
+            foreach (ManagementObject device in pnpEntity.GetInstances())
             {
                 //デバイスの名前を取得
-                string Name = (string)((ManagementObject)Object).GetPropertyValue("Name");
-                if (Name == null)
+                string name = (string)device.GetPropertyValue("Name");
+                if (name == null)
                 {
                     continue;
                 }
 
-                int start = Name.IndexOf("(COM");
+                int start = name.IndexOf("(COM");
                 if (start < 0)
                 {
                     continue;
                 }
 
                 // A name that doesn't end in "(COM1)"…"(COM999)" gives port 0.
-                uint portNo = GetPortNoFromDeviceName(Name);
-                var client = new ClientPort(this) { PortNo = portNo, DeviceName = Name, Parity = Prity, DataBits = DataBits, StopBits = StopBits };
-                client.ReceiveCompleted += ReceiveCompletedGetAvailableClients;
-                client.ReceiveProgress += ReceiveProgressGetAvailableClients;
-                client.GetLog += ReceiveLogData;
-                client.GetCyclicLog += ReceiveCyclicLogData;
-                Ports.Add(client);
+                uint portNo = GetPortNoFromDeviceName(name);
+                var port = new ClientPort(this) { PortNo = portNo, DeviceName = name, Parity = Prity, DataBits = DataBits, StopBits = StopBits };
+                port.ReceiveCompleted += ReceiveCompletedGetAvailableClients;
+                port.ReceiveProgress += ReceiveProgressGetAvailableClients;
+                port.GetLog += ReceiveLogData;
+                port.GetCyclicLog += ReceiveCyclicLogData;
+                ports.Add(port);
             }
 
             // The difference of uint values is cast to int, so the order is ascending for port
             // numbers below 2^31.
-            Ports.Sort((a, b) => (int)(a.PortNo - b.PortNo));
-            return Ports;
+            ports.Sort((a, b) => (int)(a.PortNo - b.PortNo));
+            return ports;
         }
 
         /// <summary>

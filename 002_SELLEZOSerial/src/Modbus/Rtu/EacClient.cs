@@ -112,9 +112,9 @@ namespace SELLEZO.Serial.Modbus.Rtu
         {
             // The register and alarm list are copied separately so the copy shares no state with
             // this client.
-            var client = (EacClient)SELLEZO.Forms.Common.DeepCopy(this);
-            client.Register = (Register)SELLEZO.Forms.Common.DeepCopy(Register);
-            client.AlarmLogDataList = (AlarmLogDataList)SELLEZO.Forms.Common.DeepCopy(AlarmLogDataList);
+            var client = (EacClient)Common.DeepCopy(this);
+            client.Register = (Register)Common.DeepCopy(Register);
+            client.AlarmLogDataList = (AlarmLogDataList)Common.DeepCopy(AlarmLogDataList);
             return client;
         }
 
