@@ -243,5 +243,19 @@ namespace SELLEZO.Forms.Tests
                 Assert.Equal("Hint", tip.ToolTipTitle);
             }
         }
+
+        [Fact]
+        public void PlaceHolderTextBoxIsCreatedWithItsLayoutAndShowsEditText()
+        {
+            using (var box = new PlaceHolderTextBox())
+            {
+                box.EditText = "abc";
+                Assert.Equal("abc", box.EditText);
+                var inner = box.Controls[0].Controls.OfType<TableLayoutPanel>().Single();
+                Assert.Equal(new[] { SizeType.Percent, SizeType.Absolute, SizeType.Percent }, inner.RowStyles.Cast<RowStyle>().Select(s => s.SizeType).ToArray());
+                Assert.Equal(1, inner.GetRow(inner.Controls[0]));
+                Assert.Equal("abc", inner.Controls[0].Text);
+            }
+        }
     }
 }
