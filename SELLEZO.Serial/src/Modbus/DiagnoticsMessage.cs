@@ -39,15 +39,15 @@ namespace SELLEZO.Serial.Modbus
 
         public override ErrorCode UpdateData(int index)
         {
-            var func = base.UpdateData(index);
+            var result = base.UpdateData(index);
             // Drops the two sub-function bytes of the reply and keeps the echoed data.
             Response[index].Data = Response[index].Information.Skip(2).ToList();
             // チェックサムのバリデーションチェック
             if (!Response[index].ErrorCheck.SequenceEqual(Response[index].Message.GetRange(Response[index].Message.Count - 2, 2)))
             {
-                func = ErrorCode.ChecksumError;
+                result = ErrorCode.ChecksumError;
             }
-            return func;
+            return result;
         }
     }
 }

@@ -502,7 +502,7 @@ namespace SELLEZO.Serial.Modbus
                 {
                     // The CRC is taken over the whole Message built so far, including the id byte
                     // when one is added.
-                    f.Message.AddRange(f.GetCrc16(f.Message.GetRange(0, f.Message.Count)));
+                    f.Message.AddRange(f.GetCrc16(f.Message));
                 }
             }
         }

@@ -53,12 +53,12 @@ namespace SELLEZO.Serial.Modbus
 
         public override ErrorCode UpdateData(int index)
         {
-            var func = base.UpdateData(index);
-            if (func == ErrorCode.Success)
+            var result = base.UpdateData(index);
+            if (result == ErrorCode.Success)
             {
                 Response[index].Data = Response[index].Information.GetRange(0, Response[index].Information.Count);
             }
-            return func;
+            return result;
         }
 
         /// <summary>

@@ -144,9 +144,9 @@ namespace SELLEZO.Serial.Modbus.Rtu
         /// <returns></returns>
         public ErrorCode UpdateLogInfo(DoWorkEventArgs e)
         {
-            var func = ErrorCode.ReplyTimeoutError;
+            var result = ErrorCode.ReplyTimeoutError;
 
-            var argument = new ReceiveEventArgs(func, 0, 0, null);
+            var argument = new ReceiveEventArgs(result, 0, 0, null);
 
             // Cyclic polling is stopped so its traffic cannot interleave with the log requests; it
             // is resumed below whatever the outcome.
@@ -155,35 +155,35 @@ namespace SELLEZO.Serial.Modbus.Rtu
 
             try
             {
-                var message1 = new MessageFrame
+                var logInfoMessage = new MessageFrame
                 {
                     ErrorCodeMask = 0x23, //AlarmOccurred Busy Operating
                 };
-                message1.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'I', (byte)'N', (byte)'F', (byte)'O' }, true, true);
-                message1.SetQueryMessage(StationAddress);
+                logInfoMessage.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'I', (byte)'N', (byte)'F', (byte)'O' }, true, true);
+                logInfoMessage.SetQueryMessage(StationAddress);
                 // The expected reply size follows the log info length from the model name, so
                 // UpdateModelName must have run first.
-                message1.Response.First().MessageCapacity = (int)LogInfoLength;
-                func = this.DeliverMessage(message1).Result;
-                argument.MessageList.Add(message1);
+                logInfoMessage.Response.First().MessageCapacity = (int)LogInfoLength;
+                result = this.DeliverMessage(logInfoMessage).Result;
+                argument.MessageList.Add(logInfoMessage);
 
                 // Entries are only requested when the info reply arrived and was accepted by the alarm
                 // list.
-                if ((func == ErrorCode.Success) && (AlarmLogDataList.SetInfo(message1.Response[0].Message) == true))
+                if ((result == ErrorCode.Success) && (AlarmLogDataList.SetInfo(logInfoMessage.Response[0].Message) == true))
                 {
-                    var message2 = new MessageFrame
+                    var alarmLogMessage = new MessageFrame
                     {
                         ErrorCodeMask = 0x23, //AlarmOccurred Busy Operating
                     };
-                    message2.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'A', (byte)'L', (byte)'R', (byte)'M' }, true, true);
-                    message2.SetQueryMessage(StationAddress);
+                    alarmLogMessage.SetQueryInformation(new List<byte> { 0x7E, /* ~ */ 0x4C /* L */, 0x4F /* O */, 0x47 /* G */, (byte)'A', (byte)'L', (byte)'R', (byte)'M' }, true, true);
+                    alarmLogMessage.SetQueryMessage(StationAddress);
                     // Fixed capacity for the alarm entry reply.
-                    message2.Response.First().MessageCapacity = 2050;
-                    func = this.DeliverMessage(message2).Result;
-                    argument.MessageList.Add(message2);
-                    if(func == ErrorCode.Success)
+                    alarmLogMessage.Response.First().MessageCapacity = 2050;
+                    result = this.DeliverMessage(alarmLogMessage).Result;
+                    argument.MessageList.Add(alarmLogMessage);
+                    if(result == ErrorCode.Success)
                     {
-                        AlarmLogDataList.SetData(message2.Response[0].Message);
+                        AlarmLogDataList.SetData(alarmLogMessage.Response[0].Message);
                     }
                 }
             }
@@ -191,14 +191,14 @@ namespace SELLEZO.Serial.Modbus.Rtu
             {
                 // A delivery or an alarm list that fails ends the fetch as an I/O error, and
                 // polling is resumed all the same.
-                func = ErrorCode.IoError;
+                result = ErrorCode.IoError;
             }
             EnableCyclicTimer(true);
             // The result reports the last request made, so a failed entry fetch hides a successful
             // info fetch.
-            argument.ErrorCode = func;
+            argument.ErrorCode = result;
             e.Result = argument;
-            return func;
+            return result;
         }
 
         private void GetLogWorker_DoWork(object sender, DoWorkEventArgs e)
